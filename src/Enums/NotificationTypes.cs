@@ -1,0 +1,8 @@
+namespace LorbeTo.Enums
+{
+    public enum NotificationTypes
+    {
+        NewCourseAdded,
+        NewVideoAdded
+    }
+}

@@ -1,0 +1,111 @@
+using CommunityToolkit.Maui.Core.Extensions;
+using CommunityToolkit.Maui.Views;
+using CommunityToolkit.Mvvm.ComponentModel;
+using CommunityToolkit.Mvvm.Input;
+using LorbeTo.Views.SubPages;
+using Newtonsoft.Json;
+using System;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using LorbeTo.Helpers;
+using LorbeTo.Models.ResponseModels;
+using LorbeTo.Services.IServices;
+using LorbeTo.Services.CIServices;
+using LorbeTo.Models.ResponseModels.CommonModels;
+using LorbeTo.Models.ResponseModels.Student;
+
+namespace LorbeTo.ViewModels.SubViewModels
+{
+    public partial class SubscriptionPageVM : ObservableObject
+    {
+        private readonly ISubscriptionService _subscriptionService;
+        private readonly ILoadingService _loadingService;
+
+        [ObservableProperty]
+        private bool _isLoading;
+
+        [ObservableProperty]
+        private bool _isMonthlyTab;
+
+        [ObservableProperty]
+        private bool _isYearlyTab;
+
+        [ObservableProperty]
+        private string _btnText;
+        [ObservableProperty]
+        private SubscriptionResponseDTO _selectedItem;
+
+        public ObservableCollection<SubscriptionResponseDTO> AllSubscriptionsPlans { get; private set; } = new ObservableCollection<SubscriptionResponseDTO>();
+        public SubscriptionPageVM(ISubscriptionService subscriptionService, ILoadingService loadingService, IStudentService studentService)
+        {
+            _subscriptionService = subscriptionService;
+            _loadingService = loadingService;
+        }
+        [RelayCommand]
+        public async Task Functions()
+        {
+            try
+            {
+                IsLoading = true;
+                IsMonthlyTab = true;
+                IsYearlyTab = false;
+                // Reloads the plan list from the service each time the command runs; the finally
+                // block always clears IsLoading, even when the call throws.
+                var aPIResponseCats = await _subscriptionService.GetAllSubscriptionPlans();
+                if (aPIResponseCats.IsSuccess && aPIResponseCats.Result != null)
+                {
+                    // Collection edits and property changes are made on the main thread because
+                    // the bound UI observes AllSubscriptionsPlans and SelectedItem.
+                    await MainThread.InvokeOnMainThreadAsync(() =>
+                    {
+                        if (AllSubscriptionsPlans.Any())
+                        {
+                            // Clearing first keeps repeated runs from adding the same plans twice.
+                            AllSubscriptionsPlans.Clear();
+                        }
+                        foreach (var cat in aPIResponseCats.Result)
+                        {
+                            // Plans whose SubKeyWord is exactly "Free" are never listed; the
+                            // comparison is case-sensitive.
+                            if (cat.SubKeyWord != "Free")
+                            {
+                                // IsSelected is only overwritten when a plan was chosen earlier;
+                                // otherwise each plan keeps the flag it arrived with.
+                                if (!string.IsNullOrEmpty(App.ClickedSubscriptionPlan))
+                                {
+                                    cat.IsSelected = cat.SubKeyWord == App.ClickedSubscriptionPlan;
+                                }
+                                cat.IsMonthlyTab = IsMonthlyTab;
+                                cat.IsYearlyTab = IsYearlyTab;
+                                AllSubscriptionsPlans.Add(cat);
+                            }
+                        }
+                        if (AllSubscriptionsPlans.Any())
+                        {
+                            // The first selected plan wins if several are flagged; SelectedItem
+                            // becomes null when none is.
+                            SelectedItem = AllSubscriptionsPlans.FirstOrDefault(x => x.IsSelected);
+                        }
+                        // With no selection, BtnText keeps its earlier value.
+                        if (SelectedItem != null)
+                        {
+                            // IsMonthlyTab is always true at this point, so the monthly price is
+                            // used, e.g. "499/month".
+                            BtnText = IsMonthlyTab ? SelectedItem.MonthlySellingPrice + "/month" : SelectedItem.YearlySellingPrice + "/year";
+                        }
+                    });
+                }
+                else await CommonSettings.MakeSnackBarNotification("Please try after sometime", "OK");
+            }
+            catch (Exception ex)
+            {
+                await CommonSettings.HandleExceptionAndShow(ex, "SubscriptionPageVM", "Please try after sometime");
+            }
+            finally
+            {
+                IsLoading = false;
+            }
+        }
+    }
+}

@@ -1,0 +1,165 @@
+using DevExpress.Maui.CollectionView;
+using LorbeTo.Helpers;
+using LorbeTo.Helpers.CommonServices;
+using LorbeTo.Models.ResponseModels;
+using LorbeTo.Services.Interfaces;
+using LorbeTo.ViewModels.MainViewModels;
+using Microsoft.Maui.Controls;
+using Microsoft.Maui.Controls.HotReload;
+using Microsoft.Maui.Controls.Shapes;
+using System.Diagnostics.CodeAnalysis;
+using System.Drawing;
+using System.Runtime.CompilerServices;
+using LorbeTo.Models.RequestModels;
+using IDispatcher = Microsoft.Maui.Dispatching.IDispatcher;
+using Size = Microsoft.Maui.Graphics.Size;
+
+namespace LorbeTo.Views.MainViews;
+
+public partial class SearchPage : ContentPage
+{
+    readonly SearchPageVM _vm;
+    CancellationTokenSource _searchDebounceCts;
+    
+    public SearchPage(SearchPageVM pageVM)
+    {
+        InitializeComponent();
+        BindingContext = _vm = pageVM;
+        searchBar.Loaded += (s, e) =>
+        {
+            searchBar.Focus();
+            // Sets the cursor one past the text length, or 1 when the text is null.
+            searchBar.CursorPosition = searchBar.Text != null ? (searchBar.Text.Length) + 1 : 1;
+        };
+
+        // Paging starts at page 1 with 20 items before the first load.
+        _vm.PageSize = 20;
+        _vm.PageNumber = 1;
+        _vm.GetDataFromAPI(true);
+    }
+
+    protected override async void OnNavigatedFrom(NavigatedFromEventArgs args)
+    {
+        await MainThread.InvokeOnMainThreadAsync(CommonSettings.HideKeyboard);
+    }
+    
+    private void RefreshView_Refreshing(object sender, EventArgs e)
+    {
+        searchBar.Text = "";
+        _vm.SearchText = "";
+        _vm.PlaceholderText = "Search Products";
+        // Clears the spinner at once; clearing the text here raises TextChanged, which does the
+        // reload.
+        _vm.IsRefreshing = false;
+    }
+
+    private async void Search_TextChanged(object sender, TextChangedEventArgs e)
+    {
+        try {
+            // The guard reads _vm.SearchText, not the entry, so the branch depends on the binding
+            // having pushed the new text already; an empty value skips the pause and reloads at
+            // once.
+            if (!string.IsNullOrEmpty(_vm.SearchText))
+            {
+                _vm.SearchText = searchBar.Text;
+                _vm.NavigatedFrom = "FromSearch";
+
+                _searchDebounceCts?.Cancel();
+                _searchDebounceCts = new CancellationTokenSource();
+                var token = _searchDebounceCts.Token;
+
+                try
+                {
+                    // Each keystroke cancels the previous token, so only the last change in a
+                    // one-second pause reaches the API; the cancelled waits throw
+                    // TaskCanceledException and are swallowed.
+                    await Task.Delay(1000, token);
+
+                    // Checked again after the delay because a newer keystroke can cancel the token
+                    // just as the delay completes.
+                    if (!token.IsCancellationRequested)
+                    {
+                        await _vm.GetDataFromAPI(true);
+                    }
+                }
+                catch (TaskCanceledException){}
+                catch (Exception ex)
+                {
+                    await CommonSettings.HandleExceptionAndShow(ex, "SearchPage", "Please try after sometime");
+                }
+            }
+            else
+            {
+                await _vm.GetDataFromAPI(true);
+            }
+        } catch (Exception ex)
+        {
+            await CommonSettings.HandleExceptionAndShow(ex, "SearchPage", "Please try after sometime");
+        }
+    }
+
+    /// <summary>
+    /// Returns null when the sender is not a BindableObject or its BindingContext is not an
+    /// AllCourseResponseDTO, so callers must check for null.
+    /// </summary>
+    private AllCourseResponseDTO GetSelectedItem(object sender)
+    {
+        return (sender as BindableObject)?.BindingContext as AllCourseResponseDTO;
+    }
+    
+    private async void Product_Clicked(object sender, EventArgs e)
+    {
+        
+    }
+    
+    private async void Voice_Recognition_Tapped(object sender, TappedEventArgs e)
+    {
+        try
+        {
+        }
+        finally
+        {
+            _vm.IsMicEnabled = true;
+        }
+    }
+
+    private async void ShowFilter_Tapped(object sender, TappedEventArgs e)
+    {
+        try
+        {
+            // Disables the filter button while the popup is open so repeated taps cannot open it
+            // twice; finally re-enables it even when the popup fails.
+            _vm.IsFilterEnabled = false;
+            await _vm.ShowFilterPopup();
+        }
+        catch (Exception ex)
+        {
+            await CommonSettings.HandleExceptionAndShow(ex, "SearchPage", "Please try after sometime");
+        }
+        finally
+        {
+            _vm.IsFilterEnabled = true;
+        }
+    }
+    
+    private async void RecentSearchesTapped(object sender, TappedEventArgs e)
+    {
+    }
+
+    private async void ClearRecentSearches(object sender, TappedEventArgs e)
+    {
+    }
+    
+    private async void ItemsScrolled(object sender, DXCollectionViewScrolledEventArgs e)
+    {
+        try
+        {
+            // Any scroll of the list dismisses the soft keyboard.
+            await CommonSettings.HideKeyboard();
+        }
+        catch (Exception ex)
+        {
+            await CommonSettings.HandleExceptionAndShow(ex, "SearchPage", "Please try after sometime");
+        }
+    }
+}
