@@ -2,7 +2,10 @@ using CommunityToolkit.Maui;
 using DevExpress.Maui;
 using DevExpress.Maui.Controls;
 using DevExpress.Maui.CollectionView;
+#if ANDROID
 using LorbeTo.CustomHandler;
+#endif
+using LorbeTo.Helpers;
 using LorbeTo.Services;
 using LorbeTo.Services.CIServices;
 using LorbeTo.Services.IServices;
@@ -30,6 +33,11 @@ namespace LorbeTo
                     var config = new ConfigurationBuilder().AddJsonStream(stream).Build();
                     builder.Configuration.AddConfiguration(config);
                 }
+                // LORBETO_BaseUrl and LORBETO_WebHostUrl point a run at another server; every
+                // helper then talks to that one server.
+                builder.Configuration.AddEnvironmentVariables("LORBETO_");
+                CommonSettings.baseUrlCustomer = AuthHelper.baseUrlCustomer = builder.Configuration["BaseUrl"] ?? CommonSettings.baseUrlCustomer;
+                CommonSettings.WebHostUrl = builder.Configuration["WebHostUrl"] ?? CommonSettings.WebHostUrl;
                 builder
                 .UseMauiApp<App>()
                 .UseDevExpressCollectionView()
@@ -41,16 +49,18 @@ namespace LorbeTo
                 .UseSkiaSharp()
                 .ConfigureMauiHandlers(handlers =>
                 {
-                    handlers.AddHandler(typeof(Shell), typeof(MyShellRenderer));
 #if ANDROID
+                    handlers.AddHandler(typeof(Shell), typeof(MyShellRenderer));
                     handlers.AddHandler<Microsoft.Maui.Controls.WebView, AndroidWebViewHandler>();
 #endif
                     handlers.AddHandler(typeof(DXCollectionView), typeof(DevExpress.Maui.CollectionView.Internal.DXCollectionViewHandler));
+#if ANDROID
                     handlers.AddHandler(typeof(Entry), typeof(CustomEntryHandler));
                     handlers.AddHandler(typeof(DatePicker), typeof(CustomDatePickerHandler));
                     handlers.AddHandler(typeof(TimePicker), typeof(CustomTimePickerHandler));
                     handlers.AddHandler(typeof(Picker), typeof(CustomPickerHandler));
                     handlers.AddHandler(typeof(Editor), typeof(CustomEditorHandler));
+#endif
                 })
                 .ConfigureFonts(fonts =>
                 {
@@ -64,7 +74,9 @@ namespace LorbeTo
                     fonts.AddFont("Poppins-Regular.ttf", "Poppins_R");
                     fonts.AddFont("Poppins-SemiBold.ttf", "Poppins_SB");
                 });
+#if ANDROID
                 AndroidWebViewHandler.EnableVideoFeatures();
+#endif
                 builder.Services.AddSingletonWithShellRoute<RegistrationPage, RegistrationPageVM>("RegistrationPage");
                 builder.Services.AddSingletonWithShellRoute<ForgotPasswordPage, ForgotPasswordPageVM>("ForgotPasswordPage");
                 builder.Services.AddScoped<LoadingPage>();

@@ -1,7 +1,6 @@
 using LorbeTo.Models.RequestModels.CommonModels;
 using LorbeTo.Models.ResponseModels;
 using LorbeTo.Models.ResponseModels.CommonModels;
-using LorbeTo.Pages;
 using Microsoft.Extensions.Configuration;
 using Newtonsoft.Json;
 using System.IdentityModel.Tokens.Jwt;

@@ -1,5 +1,4 @@
 using System.Net.Http.Headers;
-using LorbeTo.Exceptions.CommonExceptions;
 using LorbeTo.Helpers;
 using LorbeTo.Models.RequestModels;
 using LorbeTo.Models.ResponseModels;

@@ -7,8 +7,8 @@ using LorbeTo.Models.ResponseModels;
 using LorbeTo.Models.ResponseModels.CommonModels;
 using LorbeTo.MessagingServices;
 using LorbeTo.Views.MainViews;
+using LorbeTo.Views.SubViews;
 using LorbeTo.Services.IServices;
-using LorbeTo.Views.ContentPages;
 
 namespace LorbeTo.ViewModels.MainViewModels
 {

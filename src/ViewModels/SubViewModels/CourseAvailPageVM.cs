@@ -1,14 +1,11 @@
 using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.ComponentModel;
-using LorbeTo.AppCommonSettings;
 using LorbeTo.Helpers;
 using LorbeTo.Models.ResponseModels;
 using LorbeTo.Models.ResponseModels.CommonModels;
 using LorbeTo.Services.CIServices;
 using LorbeTo.Services.IServices;
 using LorbeTo.ViewModels;
-using LorbeTo.ViewModels.Ads;
-using LorbeTo.ViewModels.Profiles;
 using LorbeTo.Views;
 using LorbeTo.Views.CustomControls;
 using LorbeTo.Views.SubViews;

@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using DevExpress.Maui.Mvvm;
-using LorbeTo.Constants;
 using LorbeTo.Helpers;
 using LorbeTo.Models.RequestModels;
 using LorbeTo.Models.ResponseModels;

@@ -2,7 +2,6 @@ using CommunityToolkit.Maui.Core.Extensions;
 using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using LorbeTo.Views.SubPages;
 using Newtonsoft.Json;
 using System;
 using System.Collections.ObjectModel;
@@ -13,7 +12,6 @@ using LorbeTo.Models.ResponseModels;
 using LorbeTo.Services.IServices;
 using LorbeTo.Services.CIServices;
 using LorbeTo.Models.ResponseModels.CommonModels;
-using LorbeTo.Models.ResponseModels.Student;
 
 namespace LorbeTo.ViewModels.SubViewModels
 {

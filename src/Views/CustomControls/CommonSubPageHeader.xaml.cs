@@ -1,5 +1,6 @@
 using System.Windows.Input;
 using LorbeTo.Helpers;
+using LorbeTo.Views.MainViews;
 
 namespace LorbeTo.Views.CustomControls;
 

@@ -58,8 +58,10 @@ public partial class NoInternetPage : ContentPage
 
     void ChangeStatusBarColor(Color color)
     {
+#if ANDROID
         var platformColor = color.ToPlatform();
         Microsoft.Maui.ApplicationModel.Platform.CurrentActivity!.Window!.SetStatusBarColor(platformColor);
+#endif
     }
 
 

@@ -2,6 +2,8 @@ using LorbeTo.Helpers;
 using LorbeTo.Models.ResponseModels;
 using LorbeTo.Models.ResponseModels.CommonModels;
 using LorbeTo.Services.CIServices;
+using LorbeTo.Views.MainViews;
+using LorbeTo.Views.StartViews;
 using Newtonsoft.Json;
 
 namespace LorbeTo.Views.ErrorPages;

@@ -47,7 +47,7 @@ public partial class HomePage : ContentPage
                 v.IsEnabled = false;
                 var selectedCourse = GetSelectedCourse(sender);
                 if (selectedCourse != null)
-                    await Shell.Current.GoToAsync($"{nameof(Views.Courses.CourseAvailPage)}?CourseId={selectedCourse.Id}", true);
+                    await Shell.Current.GoToAsync($"{nameof(Views.SubViews.CourseAvailPage)}?CourseId={selectedCourse.Id}", true);
             }
         }
         catch (Exception ex)
@@ -78,7 +78,7 @@ public partial class HomePage : ContentPage
             // GoToAsync.
             App.IsFromSearch = false;
             App.HomeSelectedSubscriptionPlan = _vm.GrowSubscription;
-            await Shell.Current.GoToAsync($"{nameof(Views.Courses.DashboardPage)}", true);
+            await Shell.Current.GoToAsync($"{nameof(DashboardPage)}", true);
         }
         catch (Exception ex)
         {
@@ -92,7 +92,7 @@ public partial class HomePage : ContentPage
         {
             App.IsFromSearch = false;
             App.HomeSelectedSubscriptionPlan = _vm.LearnSubscription;
-            await Shell.Current.GoToAsync($"{nameof(Views.Courses.DashboardPage)}", true);
+            await Shell.Current.GoToAsync($"{nameof(DashboardPage)}", true);
         }
         catch (Exception ex)
         {
@@ -106,7 +106,7 @@ public partial class HomePage : ContentPage
         {
             App.IsFromSearch = false;
             App.HomeSelectedSubscriptionPlan = _vm.FreeSubscription;
-            await Shell.Current.GoToAsync($"{nameof(Views.Courses.DashboardPage)}", true);
+            await Shell.Current.GoToAsync($"{nameof(DashboardPage)}", true);
         }
         catch (Exception ex)
         {
@@ -128,7 +128,7 @@ public partial class HomePage : ContentPage
                 IsSelected = false,
                 Description = "All Subscription Plans"
             };
-            await Shell.Current.GoToAsync($"{nameof(Views.Courses.DashboardPage)}", true);
+            await Shell.Current.GoToAsync($"{nameof(DashboardPage)}", true);
         }
         catch (Exception ex)
         {

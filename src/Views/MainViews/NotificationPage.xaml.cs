@@ -3,6 +3,7 @@ using LorbeTo.Helpers;
 using LorbeTo.Models.BindingModels;
 using LorbeTo.Models.ResponseModels;
 using LorbeTo.ViewModels.MainViewModels;
+using LorbeTo.Views.SubViews;
 using Microsoft.Maui.ApplicationModel;
 using static Microsoft.Maui.ApplicationModel.Permissions;
 

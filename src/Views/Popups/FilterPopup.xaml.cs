@@ -181,7 +181,9 @@ public partial class FilterPopup : ContentPage
         // tap does nothing.
         if (this.SortByPickr.Handler is IPickerHandler platformPickr)
         {
+#if ANDROID
             platformPickr.PlatformView.PerformClick();
+#endif
         }
     }
 

@@ -8,6 +8,11 @@ namespace LorbeTo.Views.StartViews;
 
 public partial class RegistrationPage : ContentPage
 {
+	private Entry FirtsName, LastName, Password, RefCode;
+	private ImageButton ShowHideButton;
+	private CheckBox tacCheckbox;
+	private Button BtnCreateAcc;
+	private Label signinlbl;
 
 	/// <summary>
 	/// Builds the page in code with named fields; bindings resolve against the BindingContext set

@@ -1,7 +1,6 @@
 using DevExpress.Maui.CollectionView;
 using LorbeTo.Helpers;
 using LorbeTo.Models.ResponseModels;
-using LorbeTo.Utilities;
 using LorbeTo.ViewModels;
 using LorbeTo.ViewModels.SubViewModels;
 using Microsoft.Maui.Graphics;

@@ -181,7 +181,9 @@ public partial class EditProfileDetailsPage : ContentPage
         {
             // PerformClick on the native Android view opens the country list as if the picker
             // itself were tapped; when the handler is not yet attached the tap does nothing.
+#if ANDROID
             handler.PlatformView.PerformClick();
+#endif
         }
     }
 

@@ -1,6 +1,4 @@
 using LorbeTo.Helpers;
-using LorbeTo.Models.CommonModels;
-using LorbeTo.Models.InputModels;
 using LorbeTo.Models.ResponseModels;
 using LorbeTo.Models.ResponseModels.CommonModels;
 using LorbeTo.Services;

@@ -229,6 +229,68 @@ public partial class MySubscriptionPage : ContentPage
         return border;
     }
 
+    // Row templates of the two lists: each row's BindingContext is its StudentSubscriptionResponseDTO,
+    // which the button hands to the main file's handler as its sender's BindingContext.
+    object LoadActiveSubscriptionItem() => CreateSubscriptionItem("Renew", "Valid till {0:dd MMM yyyy}", Subscription_Btn_Clicked);
+
+    object LoadExpiredSubscriptionItem() => CreateSubscriptionItem("Subscribe Now", "Expired on {0:dd MMM yyyy}", SubscribeNow_Clicked);
+
+    Border CreateSubscriptionItem(string buttonText, string endDateFormat, EventHandler clicked)
+    {
+        var row = new Border
+        {
+            Margin = new Thickness(8, 0, 8, 10),
+            Padding = new Thickness(12),
+            StrokeShape = new RoundRectangle { CornerRadius = new CornerRadius(10) },
+            StrokeThickness = 1
+        };
+        row.SetValue(Border.StrokeProperty, GetResource("Gray100"));
+        row.SetValue(BackgroundColorProperty, GetResource("White"));
+
+        var grid = new Grid
+        {
+            ColumnDefinitions = { new ColumnDefinition(GridLength.Auto), new ColumnDefinition(GridLength.Star) },
+            RowDefinitions = { new RowDefinition(GridLength.Auto), new RowDefinition(GridLength.Auto) },
+            ColumnSpacing = 12,
+            RowSpacing = 10
+        };
+        var icon = new Image { WidthRequest = 40, HeightRequest = 40, VerticalOptions = LayoutOptions.Start };
+        icon.SetBinding(Image.SourceProperty, "SIconSrc");
+        grid.Children.Add(icon);
+
+        var texts = new VerticalStackLayout { Spacing = 2 };
+        Grid.SetColumn(texts, 1);
+        var title = new Label { Margin = new Thickness(0) };
+        title.SetValue(StyleProperty, GetResource("CustomLabelH2"));
+        title.SetValue(Label.TextColorProperty, GetResource("Black"));
+        title.SetBinding(Label.TextProperty, "SText");
+        texts.Children.Add(title);
+        foreach (var (path, format) in new[] { ("SubscriptionDesc", "{0}"), ("StartDate", "From {0:dd MMM yyyy}"), ("EndDate", endDateFormat), ("ExpirationText", "{0}") })
+        {
+            var line = new Label { FontSize = 12 };
+            line.SetValue(StyleProperty, GetResource("GridCategoryName"));
+            line.SetValue(Label.TextColorProperty, GetResource("Gray500"));
+            line.SetBinding(Label.TextProperty, new Binding(path, stringFormat: format));
+            texts.Children.Add(line);
+        }
+        grid.Children.Add(texts);
+
+        // Active wins in the main file's handler, so an active plan's button opens its courses
+        // whatever its other flags say.
+        var button = new Button { Text = buttonText, Margin = new Thickness(0), HeightRequest = 40 };
+        button.SetValue(StyleProperty, GetResource("ButtonBottomCommon"));
+        var activeTrigger = new DataTrigger(typeof(Button)) { Binding = new Binding("IsActive"), Value = true };
+        activeTrigger.Setters.Add(new Setter { Property = Button.TextProperty, Value = "Explore Courses" });
+        button.Triggers.Add(activeTrigger);
+        button.Clicked += clicked;
+        Grid.SetRow(button, 1);
+        Grid.SetColumnSpan(button, 2);
+        grid.Children.Add(button);
+
+        row.Content = grid;
+        return row;
+    }
+
     protected override void OnBindingContextChanged()
     {
         base.OnBindingContextChanged();
@@ -237,52 +299,4 @@ public partial class MySubscriptionPage : ContentPage
         // on _vm being set before any button is tapped.
         _vm = (MySubscriptionPageVM)BindingContext;
     }
-
-    async void SubscribeNow_Clicked(object sender, EventArgs e)
-    {
-        try
-        {
-            StudentSubscriptionResponseDTO dTO = ((VisualElement)sender).BindingContext as StudentSubscriptionResponseDTO;
-            // The tapped button's BindingContext is the list item, so dTO carries the course to
-            // enroll in; a sender without a StudentSubscriptionResponseDTO context makes dTO null
-            // and the throw lands in the catch below. The view model is passed as a navigation
-            // parameter keyed by the target page's name.
-            await Shell.Current.GoToAsync($"{nameof(SubscriptionOptionsPage)}?studentId={_vm.CurrentSubStudent.Id}&studentName={_vm.CurrentSubStudent.UserName}&studentBranch={_vm.CurrentSubStudent.BranchId}&enrollCourseId={dTO.CourseId}", new Dictionary<string, object>()
-            {
-                {nameof(SubscriptionOptionsPage), _vm }
-            });
-
-        }
-        catch (Exception eX)
-        {
-            await ExMind.LogException(eX);
-        }
-    }
-    async void SubscribeNowEmpty_Clicked(object sender, EventArgs e)
-    {
-        try
-        {
-            // Opens the options for the student only, without a course; a null _vm or
-            // CurrentSubStudent throws here and is logged rather than crashing the async void
-            // handler.
-            await Shell.Current.GoToAsync($"{nameof(SubscriptionOptionsPage)}?studentId={_vm.CurrentSubStudent.Id}&studentName={_vm.CurrentSubStudent.UserName}&studentBranch={_vm.CurrentSubStudent.BranchId}");
-        }
-        catch (Exception eX)
-        {
-            await ExMind.LogException(eX);
-        }
-    }
-    void Active_Clicked(object sender, EventArgs e)
-    {
-        // Both flags are set so exactly one tab list is visible; leaving the other true would show
-        // both lists at once.
-        _vm.IsActiveTab = true;
-        _vm.IsExpiredTab = false;
-    }
-    void Expired_Clicked(object sender, EventArgs e)
-    {
-        _vm.IsExpiredTab = true;
-        _vm.IsActiveTab = false;
-    }
-    
 }

@@ -1,6 +1,7 @@
 using LorbeTo.Helpers;
 using LorbeTo.Models.ResponseModels;
 using LorbeTo.ViewModels.SubViewModels;
+using LorbeTo.Views.MainViews;
 
 namespace LorbeTo.Views.SubViews;
 

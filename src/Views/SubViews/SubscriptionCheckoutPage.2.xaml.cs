@@ -6,7 +6,6 @@ using LorbeTo.Converters;
 using LorbeTo.Models.ResponseModels;
 using LorbeTo.ViewModels.SubViewModels;
 using LorbeTo.Views.CustomControls;
-using LorbeTo.Views.SubViews.PopUps;
 using Microsoft.Maui.Controls.Shapes;
 
 namespace LorbeTo.Views.SubViews;
@@ -31,7 +30,7 @@ public partial class SubscriptionCheckoutPage : ContentPage
 	{
 		Resources = new ResourceDictionary
 		{
-			{ "StringConverter", new StringConverter() },
+			{ "StringConverter", new LorbeTo.Converters.StringConverter() },
 			{ "BoolToColorConverter", new BoolToColorConverter() }
 		};
 		SetFromResource(this, VisualElement.StyleProperty, "BasePage");
@@ -396,6 +395,46 @@ public partial class SubscriptionCheckoutPage : ContentPage
 		return amounts;
 	}
 
+	/// <summary>
+	/// Builds each AllCouponCodes row; the row's BindingContext is its CouponResponseDTO, which the
+	/// Apply/Remove button hands to CouponsApply_Clicked.
+	/// </summary>
+	private sealed class CouponTemplateLoader
+	{
+		public SubscriptionCheckoutPage root;
+		public object[] parentValues;
+		public object LoadDataTemplate() => root.CreateCouponRow();
+	}
+
+	private Grid CreateCouponRow()
+	{
+		var row = new Grid
+		{
+			ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto) },
+			Padding = new Thickness(8, 6),
+			ColumnSpacing = 8
+		};
+		var texts = new VerticalStackLayout { VerticalOptions = LayoutOptions.Center };
+		var code = new Label { FontSize = 14 };
+		SetFromResource(code, VisualElement.StyleProperty, "CheckoutTotalAmount");
+		code.SetBinding(Label.TextProperty, new Binding("CCode"));
+		code.SetBinding(Label.TextColorProperty, new Binding("IsApplied", converter: (IValueConverter)FindResource("BoolToColorConverter"), converterParameter: "CouponApplied"));
+		texts.Children.Add(code);
+		var description = new Label { FontSize = 12, MaxLines = 2 };
+		SetFromResource(description, VisualElement.StyleProperty, "GridCategoryName");
+		SetFromResource(description, Label.TextColorProperty, "Gray500");
+		description.SetBinding(Label.TextProperty, new Binding("CDescription"));
+		texts.Children.Add(description);
+		row.Children.Add(texts);
+		var applyButton = new Button { FontSize = 14, HeightRequest = 36, Padding = new Thickness(14, 0), VerticalOptions = LayoutOptions.Center };
+		SetFromResource(applyButton, VisualElement.StyleProperty, "ButtonBottomCommon");
+		applyButton.SetBinding(Button.TextProperty, new Binding("IsApplied", converter: (IValueConverter)FindResource("StringConverter"), converterParameter: "CouponApplied"));
+		applyButton.Clicked += CouponsApply_Clicked;
+		Grid.SetColumn(applyButton, 1);
+		row.Children.Add(applyButton);
+		return row;
+	}
+
 	private void SetFromResource(BindableObject target, BindableProperty property, string key)
 	{
 		target.SetValue(property, FindResource(key));
@@ -411,38 +450,4 @@ public partial class SubscriptionCheckoutPage : ContentPage
 			return value;
 		return null;
 	}
-
-	private async void ConfirmPayment_Clicked(object sender, EventArgs e)
-	{
-		var mainPage = (SubscriptionCheckoutPageVM) BindingContext;
-        // With coupons available the order is placed only after the user confirms in the popup;
-        // otherwise it is placed straight away.
-        if(mainPage.IsCouponAvailable)
-		{
-			var option = await App.CurrentPage.ShowPopupAsync(new ConfirmationPayPopUp());
-			// The popup result is an object; a dismissed popup yields null, which counts as not
-			// confirmed, so no order is placed.
-			var result = option is not null && (bool)option;
-            if (result)
-            {
-                var result1 = await ((SubscriptionCheckoutPageVM)BindingContext).PurchaseSubscribe(2);
-                if (result1 is not null)
-                {
-                    // A positive Amount means the order went through and shows a fixed message;
-                    // zero or less shows the server's Message instead.
-                    await App.CurrentPage.ShowPopupAsync(new CommonPopUp("Genrate New Coupon", result1.Amount > 0 ? "Your order will be processed soon." : result1.Message));
-                }
-            }
-        }
-        else
-        {
-            var result1 = await ((SubscriptionCheckoutPageVM)BindingContext).PurchaseSubscribe(2);
-            if (result1 is not null)
-            {
-                await App.CurrentPage.ShowPopupAsync(new CommonPopUp("Sample", result1.Amount > 0 ? "Your order will be processed soon." : result1.Message));
-            }
-        }
-
-
-    }
 }

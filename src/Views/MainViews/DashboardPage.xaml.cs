@@ -1,27 +1,25 @@
 using DevExpress.Maui.CollectionView;
 using LorbeTo.Helpers;
-using LorbeTo.Helpers.CommonServices;
 using LorbeTo.Models.ResponseModels;
-using LorbeTo.Services.Interfaces;
 using LorbeTo.ViewModels.MainViewModels;
 using Microsoft.Maui.Controls;
-using Microsoft.Maui.Controls.HotReload;
 using Microsoft.Maui.Controls.Shapes;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
 using System.Runtime.CompilerServices;
 using LorbeTo.Models.RequestModels;
+using LorbeTo.Views.SubViews;
 using IDispatcher = Microsoft.Maui.Dispatching.IDispatcher;
 using Size = Microsoft.Maui.Graphics.Size;
 
 namespace LorbeTo.Views.MainViews;
 
-public partial class SearchPage : ContentPage
+public partial class DashboardPage : ContentPage
 {
-    readonly SearchPageVM _vm;
+    readonly DashboardPageVM _vm;
     CancellationTokenSource _searchDebounceCts;
     
-    public SearchPage(SearchPageVM pageVM)
+    public DashboardPage(DashboardPageVM pageVM)
     {
         InitializeComponent();
         BindingContext = _vm = pageVM;
@@ -35,7 +33,15 @@ public partial class SearchPage : ContentPage
         // Paging starts at page 1 with 20 items before the first load.
         _vm.PageSize = 20;
         _vm.PageNumber = 1;
-        _vm.GetDataFromAPI(true);
+    }
+
+    protected override void OnNavigatedTo(NavigatedToEventArgs args)
+    {
+        base.OnNavigatedTo(args);
+        // Home and My Subscription store the plan in App before coming here; a newly chosen plan
+        // reloads the list, while coming back from a course page keeps it.
+        if (_vm.SelectedSubscriptionType != App.HomeSelectedSubscriptionPlan)
+            _ = Task.Run(_vm.Functions);
     }
 
     protected override async void OnNavigatedFrom(NavigatedFromEventArgs args)
@@ -109,7 +115,19 @@ public partial class SearchPage : ContentPage
     
     private async void Product_Clicked(object sender, EventArgs e)
     {
-        
+        try
+        {
+            var course = GetSelectedItem(sender);
+            if (course == null) return;
+            // A subscribed course opens its full page; any other opens the page that offers a
+            // subscription.
+            var page = await _vm.CheckCourseSubscription(course.Id) ? nameof(CourseAvailPage) : nameof(CourseNotAvailPage);
+            await Shell.Current.GoToAsync($"{page}?CourseId={course.Id}");
+        }
+        catch (Exception ex)
+        {
+            await CommonSettings.HandleExceptionAndShow(ex, "SearchPage", "Please try after sometime");
+        }
     }
     
     private async void Voice_Recognition_Tapped(object sender, TappedEventArgs e)

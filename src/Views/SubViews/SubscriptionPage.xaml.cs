@@ -1,0 +1,77 @@
+using LorbeTo.Helpers;
+using LorbeTo.Models.ResponseModels;
+using LorbeTo.ViewModels.SubViewModels;
+
+namespace LorbeTo.Views.SubViews;
+
+public partial class SubscriptionPage : ContentPage
+{
+    private readonly SubscriptionPageVM _vm;
+
+    public SubscriptionPage(SubscriptionPageVM vm)
+    {
+        InitializeComponent();
+        BindingContext = _vm = vm;
+    }
+
+    protected override void OnNavigatedTo(NavigatedToEventArgs args)
+    {
+        base.OnNavigatedTo(args);
+        Task.Run(async () => await _vm.Functions());
+    }
+
+    private void Monthly_Clicked(object sender, EventArgs e) => SetTab(true);
+
+    private void Yearly_Clicked(object sender, EventArgs e) => SetTab(false);
+
+    /// <summary>
+    /// Copies the tab flags to every plan, as the VM's Functions does, so each card shows its
+    /// monthly or yearly price.
+    /// </summary>
+    private void SetTab(bool monthly)
+    {
+        _vm.IsMonthlyTab = monthly;
+        _vm.IsYearlyTab = !monthly;
+        foreach (var plan in _vm.AllSubscriptionsPlans)
+        {
+            plan.IsMonthlyTab = monthly;
+            plan.IsYearlyTab = !monthly;
+        }
+        SetBtnText();
+    }
+
+    private void Plan_Tapped(object sender, TappedEventArgs e)
+    {
+        if ((sender as BindableObject)?.BindingContext is not SubscriptionResponseDTO selected) return;
+        foreach (var plan in _vm.AllSubscriptionsPlans)
+        {
+            plan.IsSelected = plan == selected;
+        }
+        _vm.SelectedItem = selected;
+        SetBtnText();
+    }
+
+    private void SetBtnText()
+    {
+        if (_vm.SelectedItem == null) return;
+        _vm.BtnText = _vm.IsMonthlyTab
+            ? _vm.SelectedItem.MonthlySellingPrice + "/month"
+            : _vm.SelectedItem.YearlySellingPrice + "/year";
+    }
+
+    /// <summary>
+    /// The checkout view model reads the plan and the duration from these App fields.
+    /// </summary>
+    private async void Continue_Clicked(object sender, EventArgs e)
+    {
+        if (_vm.SelectedItem == null)
+        {
+            await CommonSettings.MakeSnackBarNotification("Please select a plan", "OK");
+            return;
+        }
+        App.SelectedSubscriptionPlan = _vm.SelectedItem;
+        App.IsMonthlyPlan = _vm.IsMonthlyTab;
+        App.IsYearlyPlan = _vm.IsYearlyTab;
+        await Shell.Current.GoToAsync(nameof(SubscriptionCheckoutPage));
+    }
+}
