@@ -1,5 +1,5 @@
-// Stand-in for the Mopups package (not served here): only the members LorbeTo uses, showing popup
-// pages as MAUI modal pages on the app's window.
+// Stand-in for the Mopups package (not served here): only the members LorbeTo uses; popup pages
+// are kept in a stack of their own above the app, as Mopups draws them.
 using Microsoft.Maui.Controls;
 using Mopups.Pages;
 
@@ -37,22 +37,26 @@ namespace Mopups.Services
         public static IPopupNavigation Instance { get; } = new PopupNavigation();
     }
 
-    /// <summary>Pushes and pops modal pages on the navigation of the app's first window.</summary>
+    /// <summary>
+    /// Keeps the popup pages in a stack of their own, drawn above the app as Mopups does: they
+    /// never enter the window's navigation, so the page below gets no navigation events.
+    /// </summary>
     internal sealed class PopupNavigation : IPopupNavigation
     {
-        static INavigation? Navigation => Application.Current?.Windows.FirstOrDefault()?.Page?.Navigation;
+        readonly List<PopupPage> _stack = new();
 
-        public Task PushAsync(PopupPage page, bool animate = true) =>
-            (Navigation ?? throw new InvalidOperationException("There is no window to show the popup on."))
-                .PushModalAsync(page, animate);
+        public Task PushAsync(PopupPage page, bool animate = true)
+        {
+            lock (_stack) _stack.Add(page);
+            return Task.CompletedTask;
+        }
 
-        /// <summary>Pops the top modal page if it is a popup page; otherwise does nothing.</summary>
+        /// <summary>Pops the top popup page, if there is one.</summary>
         public Task PopAsync(bool animate = true)
         {
-            var navigation = Navigation;
-            return navigation?.ModalStack.LastOrDefault() is PopupPage
-                ? navigation.PopModalAsync(animate)
-                : Task.CompletedTask;
+            lock (_stack)
+                if (_stack.Count > 0) _stack.RemoveAt(_stack.Count - 1);
+            return Task.CompletedTask;
         }
     }
 }

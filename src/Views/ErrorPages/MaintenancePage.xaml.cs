@@ -18,7 +18,12 @@ public partial class MaintenancePage : ContentPage
             MessageLabel.Text = message;
     }
 
-    private async void Retry_Clicked(object sender, EventArgs e) => await Navigation.PopAsync();
+    private async void Retry_Clicked(object sender, EventArgs e)
+    {
+        // Only while on top, so a second tap cannot pop the page the rerun checks push next.
+        if (Navigation.NavigationStack.LastOrDefault() == this)
+            await Navigation.PopAsync();
+    }
 
     protected override bool OnBackButtonPressed()
     {
