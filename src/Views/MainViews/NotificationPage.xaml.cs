@@ -29,7 +29,9 @@ public partial class NotificationPage : ContentPage
     protected override async void OnAppearing()
     {
         base.OnAppearing();
+#if ANDROID
         await CheckAndRequestNotificationPermissionAsync();
+#endif
     }
     private async Task CheckAndRequestNotificationPermissionAsync()
     {
