@@ -36,3 +36,32 @@ public class LaunchTests
         await app.Phone.WaitForPage<UpdateRequiredPage>();
     }
 }
+
+/// <summary>Every page and popup of the app builds from the app's services (XAML and resources).</summary>
+public class EveryPageTests
+{
+    [Fact]
+    public async Task EveryPageAndPopupBuilds()
+    {
+        using var app = TestApp.Start();
+        await app.Phone.WaitForPage<LoginPage>();
+        var kinds = typeof(MauiProgram).Assembly.GetTypes()
+            .Where(t => !t.IsAbstract && (typeof(Page).IsAssignableFrom(t) || typeof(CommunityToolkit.Maui.Views.Popup).IsAssignableFrom(t)))
+            .ToList();
+        Assert.True(kinds.Count > 30);
+        foreach (var kind in kinds)
+        {
+            var built = await app.Phone.Run(() =>
+            {
+                var ctor = kind.GetConstructors().OrderByDescending(c => c.GetParameters().Length).First();
+                var args = ctor.GetParameters().Select(p =>
+                    app.Phone.App.Services.GetService(p.ParameterType)
+                    ?? (p.ParameterType == typeof(string) ? app.ServerUrl + "term-condition.aspx"
+                      : p.ParameterType == typeof(Uri) ? new Uri(app.ServerUrl)
+                      : Activator.CreateInstance(p.ParameterType))).ToArray();
+                return ctor.Invoke(args);
+            });
+            Assert.IsAssignableFrom(kind, built);
+        }
+    }
+}
