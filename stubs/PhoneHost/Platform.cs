@@ -62,10 +62,14 @@ public sealed partial class Phone
         ResetMauiStatics();
     }
 
-    /// <summary>Forgets the previous app's process-wide state: Application.Current and the Shell routes.</summary>
+    /// <summary>
+    /// Forgets the previous app's process-wide state, as the end of its process would:
+    /// Application.Current, the Shell routes and the messenger's recipients.
+    /// </summary>
     static void ResetMauiStatics()
     {
         Application.Current = null;
+        CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Reset();
         typeof(Routing).GetMethod("Clear", Any)?.Invoke(null, null);
     }
 

@@ -64,7 +64,7 @@ public sealed class TestApp : IDisposable
     }
 
     public T Find<T>(string name) where T : Element =>
-        Phone.Run(() => Page.FindByName<T>(name)).GetAwaiter().GetResult()
+        (Phone.UiThread.IsCurrent ? Page.FindByName<T>(name) : Phone.Run(() => Page.FindByName<T>(name)).GetAwaiter().GetResult())
         ?? throw new InvalidOperationException($"{Page?.GetType().Name} has no {name}");
 
     public Task Type(string entryName, string text) => Phone.Run(() => { Find<InputView>(entryName).Text = text; });
