@@ -112,6 +112,9 @@ public partial class MySubscriptionPage : ContentPage
     /// </summary>
     protected override void OnNavigatedTo(NavigatedToEventArgs args)
     {
+        // A purchase started from this list is for no course, so the success page must not open
+        // one that was viewed earlier.
+        App.SubscriptionClickedCourseId = 0;
         Task.Run(async () =>
         {
             await _vM.Functions();
