@@ -15,7 +15,7 @@ public class SubscriptionTests
     public async Task SubscribeFromCourseEndsOnFailedPageWhileGatewayUnpaid()
     {
         using var app = TestApp.Start();
-        await SignIn(app);
+        await app.SignIn();
         var plans = await OpenPlansFromCourse(app, 8);
         await app.Click(await VisibleButton(app, "Yearly"));
         var learn = plans.AllSubscriptionsPlans.Single(p => p.SubKeyWord == "Learn");
@@ -35,7 +35,7 @@ public class SubscriptionTests
     public async Task PaidSubscriptionShowsSuccessAndStartWatchingOpensTheNowSubscribedCourse()
     {
         using var app = TestApp.Start();
-        await SignIn(app);
+        await app.SignIn();
         await SubscribeFromCourse(app, 8);
         InstaMojoGateway.SucceedNextPayment();
         await app.Click(await VisibleButton(app, "Confirm Payment"));
@@ -50,7 +50,7 @@ public class SubscriptionTests
     public async Task CouponTotalsFollowTheirTypeAndTheOrderKeepsTheAppliedOne()
     {
         using var app = TestApp.Start();
-        await SignIn(app);
+        await app.SignIn();
         var vm = await SubscribeFromCourse(app, 8); // Grow, 999 a month
         await app.Click(await CouponButton(app, "WELCOME10")); // 10 percent
         Assert.Equal((899.1m, 500m + 99.9m), (vm.GrandTotalAmount, vm.TotalOffandDiscountAmount));
@@ -69,7 +69,7 @@ public class SubscriptionTests
     public async Task MySubscriptionListsActiveAndExpiredAndSubscribeNowOpensThePlans()
     {
         using var app = TestApp.Start();
-        await SignIn(app);
+        await app.SignIn();
         var vm = await OpenMySubscription(app);
         Assert.Equal("Learn", vm.AllActiveSubscriptions.Single().SText);
         Assert.Equal("Grow", vm.AllExpiredSubscriptions.Single().SText);
@@ -84,7 +84,7 @@ public class SubscriptionTests
     public async Task RenewalOrderCarriesTheRenewedSubscriptionsGuid()
     {
         using var app = TestApp.Start();
-        await SignIn(app);
+        await app.SignIn();
         var learn = Store(app).Subs.Single(s => s.PlanKey == "Learn");
         var end = learn.End;
         await Renew(app);
@@ -99,7 +99,7 @@ public class SubscriptionTests
     public async Task PaidRenewalExtendsThatSubscriptionAndStartWatchingGoesToProfile()
     {
         using var app = TestApp.Start();
-        await SignIn(app);
+        await app.SignIn();
         await SubscribeFromCourse(app, 8); // looked at a course's plans first, then renews from My Subscription
         var learn = Store(app).Subs.Single(s => s.PlanKey == "Learn");
         await Renew(app);
@@ -110,19 +110,6 @@ public class SubscriptionTests
         Assert.InRange(learn.End, DateTime.UtcNow.AddDays(27), DateTime.UtcNow.AddDays(32));
         await app.Click(await VisibleButton(app, "Start Watching"));
         await app.Phone.WaitForPage<ProfilePage>();
-    }
-
-    /// <summary>Signs in as TestApp.SignIn does, typing on the UI thread in one step.</summary>
-    static async Task SignIn(TestApp app)
-    {
-        await app.Phone.WaitForPage<Views.StartViews.LoginPage>();
-        await app.Phone.Run(() =>
-        {
-            app.Page.FindByName<Entry>("Email").Text = TestApp.Email;
-            app.Page.FindByName<Entry>("Password").Text = TestApp.Password;
-        });
-        await app.Click("signInBtn");
-        await app.Phone.WaitForPage<HomePage>();
     }
 
     static Store Store(TestApp app) => app.Server.Services.GetRequiredService<Store>();
