@@ -13,7 +13,16 @@ public partial class CourseNotAvailPage : ContentPage
         // view model.
         BindingContext = _vm = vm;
     }
-    private void Start_Clicked(object sender, EventArgs e)
+    private async void Start_Clicked(object sender, EventArgs e)
     {
+        try {
+            // The course is not open to the student yet, so Start leads to its plan's
+            // subscription, as the course page's Subscribe does.
+            App.ClickedSubscriptionPlan = _vm.SText;
+            App.SubscriptionClickedCourseId = Convert.ToInt32(_vm.CourseId.Trim());
+            await Shell.Current.GoToAsync("SubscriptionPage", true);
+        } catch (Exception ex) {
+            await Helpers.CommonSettings.HandleExceptionAndShow(ex, "CourseNotAvailPage", "Please try after sometime");
+        }
     }
 }
