@@ -28,6 +28,7 @@ public sealed partial class Phone
         Application = (Application)App.Services.GetRequiredService<IApplication>();
         Application.Handler = new PlatformHandler(appContext);
         Application.DescendantAdded += (_, e) => { if (e.Element is Page page) page.IsPlatformEnabled = true; };
+        Application.DescendantAdded += (_, e) => { if (e.Element is IScrollViewController scroll) { scroll.ScrollToRequested -= ScrollTo; scroll.ScrollToRequested += ScrollTo; } };
 
         _windowScope = App.Services.CreateScope();
         var windowContext = new MauiContext(_windowScope.ServiceProvider);
@@ -179,6 +180,14 @@ public sealed partial class Phone
             }
         }
     }
+
+    /// <summary>A ScrollView's scroll request: the platform scrolls to the position, then reports the scroll finished.</summary>
+    void ScrollTo(object? sender, ScrollToRequestedEventArgs e) => _ui.Post(_ =>
+    {
+        var scroll = (IScrollViewController)sender!;
+        if (e.Mode == ScrollToMode.Position) scroll.SetScrolledPosition(e.ScrollX, e.ScrollY);
+        scroll.SendScrollFinished();
+    }, null);
 
     /// <summary>The platform handler of the Application and the Window: its platform element is a plain object.</summary>
     sealed class PlatformHandler : ElementHandler<IElement, object>
