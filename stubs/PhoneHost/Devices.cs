@@ -4,6 +4,7 @@
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Reflection;
+using System.Reflection.Emit;
 using System.Text.Json;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
@@ -172,6 +173,9 @@ public sealed class Devices : IPreferences, ISecureStorage, IConnectivity, IAppI
     /// <summary>Files handed to the app when it asks to pick or capture one; null answers "cancelled".</summary>
     public string? PickedFile { get; set; }
 
+    /// <summary>Whether the phone has a camera (MediaPicker.IsCaptureSupported).</summary>
+    public bool HasCamera { get; set; } = true;
+
     /// <summary>URIs the app asked the phone to open (Launcher).</summary>
     public ConcurrentQueue<string> Opened { get; } = new();
 
@@ -321,8 +325,8 @@ public sealed class Devices : IPreferences, ISecureStorage, IConnectivity, IAppI
     public Task<bool> TryOpenAsync(Uri uri) => OpenAsync(uri);
 
     // MediaPicker and FilePicker: hand over PickedFile, or nothing (the user cancelled).
-    FileResult? Picked() => PickedFile is { } path ? new FileResult(path) : null;
-    public bool IsCaptureSupported => true;
+    FileResult? Picked() => PickedFile is { } path ? PhoneFile.Create(path) : null;
+    public bool IsCaptureSupported => HasCamera;
     public Task<FileResult?> PickPhotoAsync(MediaPickerOptions? options = null) => Task.FromResult(Picked());
     public Task<List<FileResult>> PickPhotosAsync(MediaPickerOptions? options = null) => Task.FromResult(Picked() is { } f ? new List<FileResult> { f } : []);
     public Task<FileResult?> CapturePhotoAsync(MediaPickerOptions? options = null) => Task.FromResult(Picked());
@@ -338,4 +342,45 @@ public sealed class Devices : IPreferences, ISecureStorage, IConnectivity, IAppI
     public Task SetTextAsync(string? text) { _clipboard = text; ClipboardContentChanged?.Invoke(this, EventArgs.Empty); return Task.CompletedTask; }
     public Task<string?> GetTextAsync() => Task.FromResult(_clipboard);
     public event EventHandler<EventArgs>? ClipboardContentChanged;
+}
+
+/// <summary>
+/// A file the phone hands to the app, which the app can open and read (FileResult.OpenReadAsync). The platform
+/// does this in FileBase's internal PlatformOpenReadAsync, which on plain net10.0 only throws; the phone's
+/// FileResult overrides it in a type built at run time, in an assembly that ignores access checks to Essentials.
+/// </summary>
+public static class PhoneFile
+{
+    static readonly Lazy<Type> s_type = new(Build);
+
+    public static FileResult Create(string path) => (FileResult)Activator.CreateInstance(s_type.Value, path)!;
+
+    public static Task<Stream> OpenRead(FileBase file) => Task.FromResult<Stream>(File.OpenRead(file.FullPath));
+
+    static Type Build()
+    {
+        var assembly = AssemblyBuilder.DefineDynamicAssembly(new AssemblyName("PhoneHost.Files"), AssemblyBuilderAccess.Run);
+        var module = assembly.DefineDynamicModule("PhoneHost.Files");
+        var ignores = module.DefineType("System.Runtime.CompilerServices.IgnoresAccessChecksToAttribute", TypeAttributes.Public | TypeAttributes.Sealed, typeof(Attribute));
+        var il = ignores.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, [typeof(string)]).GetILGenerator();
+        il.Emit(OpCodes.Ldarg_0);
+        il.Emit(OpCodes.Call, typeof(Attribute).GetConstructor(BindingFlags.Instance | BindingFlags.NonPublic, Type.EmptyTypes)!);
+        il.Emit(OpCodes.Ret);
+        assembly.SetCustomAttribute(new CustomAttributeBuilder(ignores.CreateType().GetConstructor([typeof(string)])!, [typeof(FileBase).Assembly.GetName().Name!]));
+
+        var type = module.DefineType("PhoneHost.PhoneFileResult", TypeAttributes.Public | TypeAttributes.Sealed, typeof(FileResult));
+        il = type.DefineConstructor(MethodAttributes.Public, CallingConventions.Standard, [typeof(string)]).GetILGenerator();
+        il.Emit(OpCodes.Ldarg_0);
+        il.Emit(OpCodes.Ldarg_1);
+        il.Emit(OpCodes.Call, typeof(FileResult).GetConstructor([typeof(string)])!);
+        il.Emit(OpCodes.Ret);
+        var platformOpen = typeof(FileBase).GetMethod("PlatformOpenReadAsync", BindingFlags.Instance | BindingFlags.NonPublic)!;
+        var open = type.DefineMethod(platformOpen.Name, MethodAttributes.Assembly | MethodAttributes.Virtual | MethodAttributes.HideBySig, typeof(Task<Stream>), Type.EmptyTypes);
+        il = open.GetILGenerator();
+        il.Emit(OpCodes.Ldarg_0);
+        il.Emit(OpCodes.Call, typeof(PhoneFile).GetMethod(nameof(OpenRead))!);
+        il.Emit(OpCodes.Ret);
+        type.DefineMethodOverride(open, platformOpen);
+        return type.CreateType();
+    }
 }

@@ -107,6 +107,9 @@ public sealed partial class Phone : IDisposable
     /// <summary>The file handed over when the app picks or captures a photo or file; null: the user cancels.</summary>
     public string? PickedFile { get => _devices.PickedFile; set => _devices.PickedFile = value; }
 
+    /// <summary>Whether the phone has a camera to take a photo with; true unless a test says otherwise.</summary>
+    public bool HasCamera { get => _devices.HasCamera; set => _devices.HasCamera = value; }
+
     /// <summary>URIs the app asked the phone to open in another app (Launcher).</summary>
     public IReadOnlyList<string> OpenedUris => _devices.Opened.ToList();
 
