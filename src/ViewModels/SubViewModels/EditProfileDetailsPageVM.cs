@@ -163,6 +163,7 @@ namespace LorbeTo.ViewModels.SubViewModels
                     SelecetedCountry = AllCountries.FirstOrDefault(o => o.CountryName == CurrentData.Address?.Country)
                     ?? new CountryResponseDTO() { CountryName = string.Empty };
                     IsThumbVisible = !string.IsNullOrWhiteSpace(CurrentData.ProfileImage);
+                    ProfileImage = null;
                     State = CurrentData.Address?.States ?? "";
                     City = CurrentData.Address?.City ?? "";
                     AddressLine1 = CurrentData.Address?.AddressLine1 ?? "";
@@ -192,8 +193,8 @@ namespace LorbeTo.ViewModels.SubViewModels
             {
                 if (!HasError)
                 {
-                    // ProfileImage is only set when the user picks a new file. Otherwise it goes
-                    // out as whatever it holds, which is null unless something else assigned it.
+                    // ProfileImage is only set when the user picks a new file; loading the stored
+                    // details clears it, so a pick that was never saved is not sent later.
                     var dto = new UpdateProfileRequestDTO
                     {
                         FirstName = UserFirsName,
