@@ -82,6 +82,8 @@ public sealed class UiThread : SynchronizationContext, IDispatcher
     /// <summary>Runs <paramref name="work"/> on this thread and completes when the task it returns does.</summary>
     public Task<T> InvokeAsync<T>(Func<Task<T>> work)
     {
+        // Already on this thread (a call nested in one that runs here): run it now, as Send does, not after itself.
+        if (IsCurrent) { try { return work(); } catch (Exception e) { return Task.FromException<T>(e); } }
         var done = new TaskCompletionSource<T>(TaskCreationOptions.RunContinuationsAsynchronously);
         if (!TryPost(async _ =>
         {
