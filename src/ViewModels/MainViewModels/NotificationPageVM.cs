@@ -160,7 +160,7 @@ public partial class NotificationPageVM : ObservableObject, IRecipient<PushNotif
         else if (diff.TotalDays < 3)
             return $"{(int)diff.TotalDays}d";
         else
-            return addedOn.ToString("MMM d");
+            return addedOn.ToLocalTime().ToString("MMM d");
     }
 
     /// <summary>

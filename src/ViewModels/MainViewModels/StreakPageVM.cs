@@ -123,7 +123,7 @@ namespace LorbeTo.ViewModels.MainViewModels
                 }
                 else
                 {
-                    await CommonSettings.ShowAlert("Error", "Error while fetching weekly streaks", "Ok");
+                    await CommonSettings.ShowAlert("Error while fetching weekly streaks", "Error", "Ok");
                 }
             }
             catch (Exception ex)
@@ -157,7 +157,7 @@ namespace LorbeTo.ViewModels.MainViewModels
                 }
                 else
                 {
-                    await CommonSettings.ShowAlert("Error", "Error while fetching streak count", "Ok");
+                    await CommonSettings.ShowAlert("Error while fetching streak count", "Error", "Ok");
                 }
             }
             catch (Exception ex)
