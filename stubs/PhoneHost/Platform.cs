@@ -62,11 +62,13 @@ public sealed partial class Phone
         ResetMauiStatics();
     }
 
-    /// <summary>Forgets the previous app's process-wide state: Application.Current and the Shell routes.</summary>
+    /// <summary>Forgets the previous app's process-wide state: Application.Current, the Shell routes and the
+    /// messenger's recipients (the old app's view models would otherwise answer the next app's messages).</summary>
     static void ResetMauiStatics()
     {
         Application.Current = null;
         typeof(Routing).GetMethod("Clear", Any)?.Invoke(null, null);
+        CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.Reset();
     }
 
     /// <summary>The page on screen, as Shell (or a plain window page) presents it.</summary>
@@ -251,8 +253,10 @@ sealed class ConsoleTee : TextWriter
 
     public static void Install()
     {
-        if (s_installed is not null && Console.Out == s_installed) return;
-        s_installed = new ConsoleTee(Console.Out);
+        // Once per process (Console.Out is then SetOut's synchronized wrapper, never the tee itself), writing to
+        // stdout directly: tees nested over earlier Console.Outs deadlocked with the console's own lock on Console.Out.
+        if (s_installed is not null) return;
+        s_installed = new ConsoleTee(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
         Console.SetOut(s_installed);
     }
 
