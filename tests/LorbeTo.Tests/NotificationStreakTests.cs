@@ -19,7 +19,6 @@ public class NotificationStreakTests
     [Fact]
     public async Task NotificationsOpenMarkReadReloadOnPushAndMarkAll()
     {
-        WeakReferenceMessenger.Default.Reset(); // the messenger is process-wide: drop earlier tests' view models
         using var app = TestApp.Start();
         var badge = new List<string>();
         WeakReferenceMessenger.Default.Register<UnReadNoficationMessagingService>(badge, (_, m) => { lock (badge) badge.Add(m.Value); });
