@@ -264,8 +264,10 @@ sealed class ConsoleTee : TextWriter
 
     public static void Install()
     {
-        if (s_installed is not null && Console.Out == s_installed) return;
-        s_installed = new ConsoleTee(Console.Out);
+        // Once per process (Console.Out is then SetOut's synchronized wrapper, never the tee itself), writing to
+        // stdout directly: tees nested over earlier Console.Outs deadlocked with the console's own lock on Console.Out.
+        if (s_installed is not null) return;
+        s_installed = new ConsoleTee(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
         Console.SetOut(s_installed);
     }
 
