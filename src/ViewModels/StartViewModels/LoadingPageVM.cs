@@ -150,6 +150,9 @@ namespace LorbeTo.ViewModels.StartViewModels
                     // saved credentials.
                     await ValidateAndSetTokensAsync(userCredentials);
                     await _studentService.CreateNewDailyStreak();
+                    // An expired saved session was logged out by that call (Session Expired, login
+                    // page); the app stays there.
+                    if (!Preferences.ContainsKey("UserCredentials")) return;
                     // Tells other listeners to clear cached data before the home page opens for
                     // this session.
                     WeakReferenceMessenger.Default.Send(new SessionMessagingService(MessagingTypes.ResetData.ToString()));
