@@ -366,43 +366,14 @@ public partial class RenewalSubscriptionCheckoutPage : ContentPage
     }
 
     /// <summary>
-    /// Builds each AllCouponCodes row; the row's BindingContext is its CouponResponseDTO, which the
-    /// Apply/Remove button hands to CouponsApply_Clicked.
+    /// Builds each AllCouponCodes row as the first-purchase checkout does; the row's BindingContext
+    /// is its CouponResponseDTO, which the Apply/Remove button hands to CouponsApply_Clicked.
     /// </summary>
     private sealed class CouponTemplateLoader
     {
         public RenewalSubscriptionCheckoutPage root;
         public object[] parentValues;
-        public object LoadDataTemplate() => root.CreateCouponRow();
-    }
-
-    private Grid CreateCouponRow()
-    {
-        var row = new Grid
-        {
-            ColumnDefinitions = { new ColumnDefinition(GridLength.Star), new ColumnDefinition(GridLength.Auto) },
-            Padding = new Thickness(8, 6),
-            ColumnSpacing = 8
-        };
-        var texts = new VerticalStackLayout { VerticalOptions = LayoutOptions.Center };
-        var code = new Label { FontSize = 14 };
-        code.SetValue(StyleProperty, LookupResource("CheckoutTotalAmount"));
-        code.SetBinding(Label.TextProperty, new Binding("CCode"));
-        code.SetBinding(Label.TextColorProperty, new Binding("IsApplied", converter: (IValueConverter)LookupResource("BoolToColorConverter"), converterParameter: "CouponApplied"));
-        texts.Children.Add(code);
-        var description = new Label { FontSize = 12, MaxLines = 2 };
-        description.SetValue(StyleProperty, LookupResource("GridCategoryName"));
-        description.SetValue(Label.TextColorProperty, LookupResource("Gray500"));
-        description.SetBinding(Label.TextProperty, new Binding("CDescription"));
-        texts.Children.Add(description);
-        row.Children.Add(texts);
-        var applyButton = new Button { FontSize = 14, HeightRequest = 36, Padding = new Thickness(14, 0), VerticalOptions = LayoutOptions.Center };
-        applyButton.SetValue(StyleProperty, LookupResource("ButtonBottomCommon"));
-        applyButton.SetBinding(Button.TextProperty, new Binding("IsApplied", converter: (IValueConverter)LookupResource("StringConverter"), converterParameter: "CouponApplied"));
-        applyButton.Clicked += CouponsApply_Clicked;
-        Grid.SetColumn(applyButton, 1);
-        row.Children.Add(applyButton);
-        return row;
+        public object LoadDataTemplate() => SubscriptionCheckoutPage.CreateCouponRow(root.LookupResource, root.CouponsApply_Clicked);
     }
 
     /// <summary>

@@ -403,10 +403,14 @@ public partial class SubscriptionCheckoutPage : ContentPage
 	{
 		public SubscriptionCheckoutPage root;
 		public object[] parentValues;
-		public object LoadDataTemplate() => root.CreateCouponRow();
+		public object LoadDataTemplate() => CreateCouponRow(root.FindResource, root.CouponsApply_Clicked);
 	}
 
-	private Grid CreateCouponRow()
+	/// <summary>
+	/// A coupon row of this page and of the renewal checkout: the code (coloured once applied), its
+	/// description, and an Apply/Remove button raising <paramref name="applyClicked"/>.
+	/// </summary>
+	internal static Grid CreateCouponRow(Func<string, object> resource, EventHandler applyClicked)
 	{
 		var row = new Grid
 		{
@@ -415,21 +419,17 @@ public partial class SubscriptionCheckoutPage : ContentPage
 			ColumnSpacing = 8
 		};
 		var texts = new VerticalStackLayout { VerticalOptions = LayoutOptions.Center };
-		var code = new Label { FontSize = 14 };
-		SetFromResource(code, VisualElement.StyleProperty, "CheckoutTotalAmount");
+		var code = new Label { FontSize = 14, Style = (Style)resource("CheckoutTotalAmount") };
 		code.SetBinding(Label.TextProperty, new Binding("CCode"));
-		code.SetBinding(Label.TextColorProperty, new Binding("IsApplied", converter: (IValueConverter)FindResource("BoolToColorConverter"), converterParameter: "CouponApplied"));
+		code.SetBinding(Label.TextColorProperty, new Binding("IsApplied", converter: (IValueConverter)resource("BoolToColorConverter"), converterParameter: "CouponApplied"));
 		texts.Children.Add(code);
-		var description = new Label { FontSize = 12, MaxLines = 2 };
-		SetFromResource(description, VisualElement.StyleProperty, "GridCategoryName");
-		SetFromResource(description, Label.TextColorProperty, "Gray500");
+		var description = new Label { FontSize = 12, MaxLines = 2, Style = (Style)resource("GridCategoryName"), TextColor = (Color)resource("Gray500") };
 		description.SetBinding(Label.TextProperty, new Binding("CDescription"));
 		texts.Children.Add(description);
 		row.Children.Add(texts);
-		var applyButton = new Button { FontSize = 14, HeightRequest = 36, Padding = new Thickness(14, 0), VerticalOptions = LayoutOptions.Center };
-		SetFromResource(applyButton, VisualElement.StyleProperty, "ButtonBottomCommon");
-		applyButton.SetBinding(Button.TextProperty, new Binding("IsApplied", converter: (IValueConverter)FindResource("StringConverter"), converterParameter: "CouponApplied"));
-		applyButton.Clicked += CouponsApply_Clicked;
+		var applyButton = new Button { FontSize = 14, HeightRequest = 36, Padding = new Thickness(14, 0), VerticalOptions = LayoutOptions.Center, Style = (Style)resource("ButtonBottomCommon") };
+		applyButton.SetBinding(Button.TextProperty, new Binding("IsApplied", converter: (IValueConverter)resource("StringConverter"), converterParameter: "CouponApplied"));
+		applyButton.Clicked += applyClicked;
 		Grid.SetColumn(applyButton, 1);
 		row.Children.Add(applyButton);
 		return row;
