@@ -1,4 +1,3 @@
-using LorbeTo.Helpers;
 using LorbeTo.Models.ResponseModels;
 using LorbeTo.ViewModels.SubViewModels;
 
@@ -32,21 +31,14 @@ public partial class RenewalSubscriptionPage : ContentPage
     {
         _vm.IsMonthlyTab = monthly;
         _vm.IsYearlyTab = !monthly;
-        foreach (var plan in _vm.AllSubscriptionsPlans)
-        {
-            plan.IsMonthlyTab = monthly;
-            plan.IsYearlyTab = !monthly;
-        }
+        SubscriptionPage.SetTab(_vm.AllSubscriptionsPlans, monthly);
         SetBtnText();
     }
 
     private void Plan_Tapped(object sender, TappedEventArgs e)
     {
         if ((sender as BindableObject)?.BindingContext is not SubscriptionResponseDTO selected) return;
-        foreach (var plan in _vm.AllSubscriptionsPlans)
-        {
-            plan.IsSelected = plan == selected;
-        }
+        SubscriptionPage.Select(_vm.AllSubscriptionsPlans, selected);
         _vm.SelectedItem = selected;
         SetBtnText();
     }
@@ -59,19 +51,6 @@ public partial class RenewalSubscriptionPage : ContentPage
             : _vm.SelectedItem.YearlyRenewalSellingPrice + "/year";
     }
 
-    /// <summary>
-    /// The checkout view model reads the plan and the duration from these App fields.
-    /// </summary>
-    private async void Continue_Clicked(object sender, EventArgs e)
-    {
-        if (_vm.SelectedItem == null)
-        {
-            await CommonSettings.MakeSnackBarNotification("Please select a plan", "OK");
-            return;
-        }
-        App.SelectedSubscriptionPlan = _vm.SelectedItem;
-        App.IsMonthlyPlan = _vm.IsMonthlyTab;
-        App.IsYearlyPlan = _vm.IsYearlyTab;
-        await Shell.Current.GoToAsync(nameof(RenewalSubscriptionCheckoutPage));
-    }
+    private async void Continue_Clicked(object sender, EventArgs e) =>
+        await SubscriptionPage.Continue(_vm.SelectedItem, _vm.IsMonthlyTab, _vm.IsYearlyTab, nameof(RenewalSubscriptionCheckoutPage));
 }

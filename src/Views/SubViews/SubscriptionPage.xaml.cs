@@ -32,23 +32,35 @@ public partial class SubscriptionPage : ContentPage
     {
         _vm.IsMonthlyTab = monthly;
         _vm.IsYearlyTab = !monthly;
-        foreach (var plan in _vm.AllSubscriptionsPlans)
+        SetTab(_vm.AllSubscriptionsPlans, monthly);
+        SetBtnText();
+    }
+
+    /// <summary>Shared with the renewal page: the tab's flags on every plan card.</summary>
+    internal static void SetTab(IEnumerable<SubscriptionResponseDTO> plans, bool monthly)
+    {
+        foreach (var plan in plans)
         {
             plan.IsMonthlyTab = monthly;
             plan.IsYearlyTab = !monthly;
         }
-        SetBtnText();
     }
 
     private void Plan_Tapped(object sender, TappedEventArgs e)
     {
         if ((sender as BindableObject)?.BindingContext is not SubscriptionResponseDTO selected) return;
-        foreach (var plan in _vm.AllSubscriptionsPlans)
+        Select(_vm.AllSubscriptionsPlans, selected);
+        _vm.SelectedItem = selected;
+        SetBtnText();
+    }
+
+    /// <summary>Shared with the renewal page: marks the tapped plan as the only selected one.</summary>
+    internal static void Select(IEnumerable<SubscriptionResponseDTO> plans, SubscriptionResponseDTO selected)
+    {
+        foreach (var plan in plans)
         {
             plan.IsSelected = plan == selected;
         }
-        _vm.SelectedItem = selected;
-        SetBtnText();
     }
 
     private void SetBtnText()
@@ -59,19 +71,23 @@ public partial class SubscriptionPage : ContentPage
             : _vm.SelectedItem.YearlySellingPrice + "/year";
     }
 
+    private async void Continue_Clicked(object sender, EventArgs e) =>
+        await Continue(_vm.SelectedItem, _vm.IsMonthlyTab, _vm.IsYearlyTab, nameof(SubscriptionCheckoutPage));
+
     /// <summary>
-    /// The checkout view model reads the plan and the duration from these App fields.
+    /// Shared with the renewal page: the checkout view models read the plan and the duration from
+    /// these App fields.
     /// </summary>
-    private async void Continue_Clicked(object sender, EventArgs e)
+    internal static async Task Continue(SubscriptionResponseDTO selected, bool isMonthly, bool isYearly, string checkoutRoute)
     {
-        if (_vm.SelectedItem == null)
+        if (selected == null)
         {
             await CommonSettings.MakeSnackBarNotification("Please select a plan", "OK");
             return;
         }
-        App.SelectedSubscriptionPlan = _vm.SelectedItem;
-        App.IsMonthlyPlan = _vm.IsMonthlyTab;
-        App.IsYearlyPlan = _vm.IsYearlyTab;
-        await Shell.Current.GoToAsync(nameof(SubscriptionCheckoutPage));
+        App.SelectedSubscriptionPlan = selected;
+        App.IsMonthlyPlan = isMonthly;
+        App.IsYearlyPlan = isYearly;
+        await Shell.Current.GoToAsync(checkoutRoute);
     }
 }
