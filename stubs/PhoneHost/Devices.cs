@@ -1,11 +1,12 @@
 // Stand-in for the phone (the Android platform's part): the device services MAUI Essentials asks the
-// platform for. Preferences and SecureStorage keep their values in JSON files under the data folder, so a
+// platform for, and the microphone the toolkit's speech to text listens with. Preferences and SecureStorage keep their values in JSON files under the data folder, so a
 // saved login survives a restart; Connectivity can be switched off; the UI thread is a single-thread loop.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Text.Json;
+using CommunityToolkit.Maui.Media;
 using Microsoft.Maui.ApplicationModel;
 using Microsoft.Maui.ApplicationModel.DataTransfer;
 using Microsoft.Maui.Devices;
@@ -146,7 +147,7 @@ public sealed class UiThread : SynchronizationContext, IDispatcher
 }
 
 /// <summary>The device services, installed into MAUI Essentials' static entry points.</summary>
-public sealed class Devices : IPreferences, ISecureStorage, IConnectivity, IAppInfo, ILauncher, IMediaPicker, IFilePicker, IClipboard
+public sealed class Devices : IPreferences, ISecureStorage, IConnectivity, IAppInfo, ILauncher, IMediaPicker, IFilePicker, IClipboard, ISpeechToText
 {
     readonly string _prefsFile, _secureFile;
     readonly object _lock = new();
@@ -176,6 +177,12 @@ public sealed class Devices : IPreferences, ISecureStorage, IConnectivity, IAppI
     /// <summary>Whether the phone has a camera (MediaPicker.IsCaptureSupported).</summary>
     public bool HasCamera { get; set; } = true;
 
+    /// <summary>What the user says when the app listens; null: nothing is heard.</summary>
+    public string? SpokenText { get; set; }
+
+    /// <summary>Whether the user grants the microphone when the app asks for it.</summary>
+    public bool MicrophoneAllowed { get; set; } = true;
+
     /// <summary>URIs the app asked the phone to open (Launcher).</summary>
     public ConcurrentQueue<string> Opened { get; } = new();
 
@@ -189,6 +196,7 @@ public sealed class Devices : IPreferences, ISecureStorage, IConnectivity, IAppI
         SetHook(typeof(MediaPicker), "SetDefault", this);
         SetHook(typeof(FilePicker), "SetDefault", this);
         SetHook(typeof(Clipboard), "SetDefault", this);
+        SetHook(typeof(SpeechToText), "SetDefault", this);
         SetHook(typeof(DeviceInfo), "SetCurrent", new Handset());
         SetHook(typeof(DeviceDisplay), "SetCurrent", new Handset());
     }
@@ -342,6 +350,23 @@ public sealed class Devices : IPreferences, ISecureStorage, IConnectivity, IAppI
     public Task SetTextAsync(string? text) { _clipboard = text; ClipboardContentChanged?.Invoke(this, EventArgs.Empty); return Task.CompletedTask; }
     public Task<string?> GetTextAsync() => Task.FromResult(_clipboard);
     public event EventHandler<EventArgs>? ClipboardContentChanged;
+
+    // Speech to text: the microphone hears SpokenText; nothing heard is a failed recognition.
+    public Task<bool> RequestPermissions(CancellationToken cancellationToken = default)
+    {
+        if (!MicrophoneAllowed) _print("MIC: permission refused");
+        return Task.FromResult(MicrophoneAllowed);
+    }
+
+    public Task<SpeechToTextResult> ListenAsync(CultureInfo culture, IProgress<string>? recognitionResult, CancellationToken cancellationToken = default)
+    {
+        cancellationToken.ThrowIfCancellationRequested();
+        var heard = SpokenText;
+        _print(heard is null ? "MIC: heard nothing" : $"MIC: heard \"{heard}\"");
+        if (heard is null) return Task.FromResult(new SpeechToTextResult(null, new InvalidOperationException("No speech was recognised.")));
+        recognitionResult?.Report(heard);
+        return Task.FromResult(new SpeechToTextResult(heard, null));
+    }
 }
 
 /// <summary>

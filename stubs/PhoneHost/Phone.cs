@@ -107,6 +107,12 @@ public sealed partial class Phone : IDisposable
     /// <summary>The file handed over when the app picks or captures a photo or file; null: the user cancels.</summary>
     public string? PickedFile { get => _devices.PickedFile; set => _devices.PickedFile = value; }
 
+    /// <summary>What the user says when the app listens (speech to text); null: nothing is heard.</summary>
+    public string? SpokenText { get => _devices.SpokenText; set => _devices.SpokenText = value; }
+
+    /// <summary>Whether the user grants the microphone; true unless a test says otherwise.</summary>
+    public bool MicrophoneAllowed { get => _devices.MicrophoneAllowed; set => _devices.MicrophoneAllowed = value; }
+
     /// <summary>Whether the phone has a camera to take a photo with; true unless a test says otherwise.</summary>
     public bool HasCamera { get => _devices.HasCamera; set => _devices.HasCamera = value; }
 

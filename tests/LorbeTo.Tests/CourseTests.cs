@@ -80,6 +80,31 @@ public class CourseTests
     }
 
     [Fact]
+    public async Task VoiceSearchFillsTheSearchFieldOrSaysWhyNot()
+    {
+        using var app = await OpenCatalogue();
+        var vm = (DashboardPageVM)app.Page.BindingContext;
+        var mic = new List<bool>();
+        vm.PropertyChanged += (_, e) => { if (e.PropertyName == nameof(vm.IsMicEnabled)) mic.Add(vm.IsMicEnabled); };
+        app.Phone.SpokenText = "python";
+        await TapText(app, "\uE029");
+        await app.Phone.WaitFor(() => vm.DataTittle == "3 Courses Found" && vm.AllDatas.Count == 3);
+        Assert.Equal("python", await app.Phone.Run(() => app.Find<Entry>("searchBar").Text));
+
+        app.Phone.MicrophoneAllowed = false;
+        await TapText(app, "\uE029");
+        await app.Phone.WaitForLine("SNACKBAR: Please allow the microphone");
+        app.Phone.MicrophoneAllowed = true;
+        app.Phone.SpokenText = null;
+        await TapText(app, "\uE029");
+        await app.Phone.WaitForLine("SNACKBAR: Could not hear you");
+        Assert.Equal(new[] { false, true, false, true, false, true }, mic);
+        Assert.Equal(new[] { "MIC: heard \"python\"", "MIC: permission refused", "MIC: heard nothing" }, app.Phone.Lines.Where(l => l.StartsWith("MIC:")));
+        Assert.Equal(("python", 3), await app.Phone.Run(() => (app.Find<Entry>("searchBar").Text, vm.AllDatas.Count)));
+        Assert.Empty(app.Phone.Errors);
+    }
+
+    [Fact]
     public async Task CoursePageStartsThePlayerOrSubscribesToItsPlan()
     {
         using var app = TestApp.Start();

@@ -1,3 +1,4 @@
+using CommunityToolkit.Maui.Media;
 using DevExpress.Maui.CollectionView;
 using LorbeTo.Helpers;
 using LorbeTo.Models.ResponseModels;
@@ -6,6 +7,7 @@ using Microsoft.Maui.Controls;
 using Microsoft.Maui.Controls.Shapes;
 using System.Diagnostics.CodeAnalysis;
 using System.Drawing;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using LorbeTo.Models.RequestModels;
 using LorbeTo.Views.SubViews;
@@ -134,6 +136,28 @@ public partial class DashboardPage : ContentPage
     {
         try
         {
+            // The microphone is off while listening, so repeated taps cannot start a second
+            // session; finally turns it back on.
+            _vm.IsMicEnabled = false;
+            if (!await SpeechToText.Default.RequestPermissions(CancellationToken.None))
+            {
+                await CommonSettings.MakeSnackBarNotification("Please allow the microphone to search by voice", "OK");
+                return;
+            }
+            var result = await SpeechToText.Default.ListenAsync(CultureInfo.CurrentCulture, null, CancellationToken.None);
+            if (result.IsSuccessful)
+            {
+                // The heard text goes into the search field, whose TextChanged runs the search.
+                searchBar.Text = result.Text;
+            }
+            else
+            {
+                await CommonSettings.MakeSnackBarNotification("Could not hear you, please try again", "OK");
+            }
+        }
+        catch (Exception ex)
+        {
+            await CommonSettings.HandleExceptionAndShow(ex, "SearchPage", "Please try after sometime");
         }
         finally
         {
