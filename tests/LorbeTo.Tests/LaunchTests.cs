@@ -30,10 +30,12 @@ public class LaunchTests
     }
 
     [Fact]
-    public async Task OlderVersionShowsUpdateRequired()
+    public async Task OlderVersionShowsUpdateRequiredAndSkipGoesToLogin()
     {
         using var app = TestApp.Start(true, "--LatestVersion=2.0");
-        await app.Phone.WaitForPage<UpdateRequiredPage>();
+        var page = await app.Phone.WaitForPage<UpdateRequiredPage>();
+        await app.Click(await app.Phone.Run(() => TestApp.Descendants(page).OfType<Button>().Single(b => b.Text == "Skip Now")));
+        await app.Phone.WaitForPage<LoginPage>();
     }
 }
 

@@ -83,12 +83,12 @@ public partial class UpdateRequiredPage : ContentPage
         try
         {
             // An empty or whitespace stored value means nobody is signed in, so the flow goes to
-            // the welcome screen instead of restoring a session.
+            // the login page, as the launch does, instead of restoring a session.
             var credential = Preferences.Get("UserCredentials", string.Empty);
 
             if (string.IsNullOrWhiteSpace(credential))
             {
-                await Shell.Current.GoToAsync($"//{nameof(WelcomePage)}");
+                await Shell.Current.GoToAsync($"//{nameof(LoginPage)}");
                 return;
             }
 
