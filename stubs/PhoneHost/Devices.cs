@@ -1,6 +1,7 @@
 // Stand-in for the phone (the Android platform's part): the device services MAUI Essentials asks the
-// platform for, and the microphone the toolkit's speech to text listens with. Preferences and SecureStorage keep their values in JSON files under the data folder, so a
-// saved login survives a restart; Connectivity can be switched off; the UI thread is a single-thread loop.
+// platform for, and the microphone the toolkit's speech to text listens with. Preferences and
+// SecureStorage keep their values in JSON files under the data folder, so a saved login survives a
+// restart; Connectivity can be switched off; the UI thread is a single-thread loop.
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Reflection;
