@@ -118,8 +118,14 @@ namespace LorbeTo
                             string ctHIdValue = intent.Extras.GetString("ContentHeadingId") ?? "";
                             var notification = "Recived";
                             WeakReferenceMessenger.Default.Send(new PushNotificationRecieved(notification));
+                            // Like a course notification, one without a numeric CourseId only
+                            // triggers the message above.
+                            if (!int.TryParse(cIdValue, out int cIdNumber))
+                            {
+                                return;
+                            }
 
-                            var checkSubscriptionStatus = await CommonSettings.CheckCourseSubscription(Convert.ToInt32(cIdValue));
+                            var checkSubscriptionStatus = await CommonSettings.CheckCourseSubscription(cIdNumber);
                             // A failed call shows an error and stops. Only a successful call
                             // reaches the subscription test below.
                             if (checkSubscriptionStatus.IsSuccess)
@@ -138,7 +144,7 @@ namespace LorbeTo
                                 await CommonSettings.ShowAlert("You are not subscribed to this course. Please subscribe to view the content.", "Subscription Required", "Ok");
                                 return;
                             }
-                            var responseStatusC = await CommonSettings.GetCourseDetails(Convert.ToInt32(cIdValue));
+                            var responseStatusC = await CommonSettings.GetCourseDetails(cIdNumber);
                             // A null Result counts as a failure even when IsSuccess is true.
                             if (!responseStatusC.IsSuccess || responseStatusC.Result == null)
                             {

@@ -17,6 +17,8 @@ namespace LorbeTo.CustomHandler
     {
 
         private BadgeDrawable? badgeDrawable;
+        // A message that arrived before the badge existed; SetAppearance applies it.
+        private UnReadNoficationMessagingService? pendingMessage;
 
         public MyShellBottomNavViewAppearanceTracker(IShellContext shellContext, ShellItem shellItem) : base(shellContext, shellItem)
         {
@@ -37,6 +39,10 @@ namespace LorbeTo.CustomHandler
             {
                 badgeDrawable ??= bottomView.GetOrCreateBadge(2);
                 badgeDrawable.SetVisible(false);
+                if (pendingMessage != null)
+                {
+                    Receive(pendingMessage);
+                }
             }
 
             int[][] states = new int[][]
@@ -89,6 +95,7 @@ namespace LorbeTo.CustomHandler
                 }
                 else
                 {
+                    pendingMessage = message;
                     return;
                 }
             }

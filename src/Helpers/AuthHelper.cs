@@ -122,6 +122,9 @@ namespace LorbeTo.Helpers
                         }
                         else
                         {
+                            // A valid token means a live session, so the next expiry is reported
+                            // again.
+                            _isSessionExpiredAlertShown = false;
                             return tokenDetails;
                         }
                     }
@@ -132,7 +135,7 @@ namespace LorbeTo.Helpers
                 {
                     // The flag is set before dispatching so that concurrent callers that reach
                     // this point while the alert is pending do not queue a second alert and
-                    // navigation; nothing in this class ever sets it back to false.
+                    // navigation; a valid token, as after the next login, sets it back to false.
                     _isSessionExpiredAlertShown = true; // Set the flag to true
 
                     await Shell.Current.Dispatcher.DispatchAsync(async () =>

@@ -151,6 +151,9 @@ namespace LorbeTo.Helpers
             {
                 var handler = new JwtSecurityTokenHandler();
                 var token = handler.ReadToken(tokenDetails) as JwtSecurityToken;
+                // A valid token means a live session, as after logging in again, so its expiry
+                // is reported again.
+                if (token.ValidTo >= DateTime.UtcNow) _isSessionExpiredAlertShown = false;
                 if (token.ValidTo < DateTime.UtcNow && !_isSessionExpiredAlertShown)
                 {
                     //Remove data and navigate to login.
@@ -310,6 +313,8 @@ namespace LorbeTo.Helpers
                 return;
             }
             await MakeSnackBarNotification("Please connect to Internet", "OK");
+            // Checks again once the snackbar's three seconds are over.
+            await Task.Delay(TimeSpan.FromSeconds(3));
             Close();
         }
         public static async Task MakeSnackBarNotification(string message = "Done", string actionButtonText = "OK")

@@ -34,8 +34,9 @@ namespace LorbeTo.Services
                 PaymentStatusReceived?.Invoke(receivedBookingNo, status);
             });
 
-            // A failed start is only logged. The method still completes normally and
-            // _hubConnection keeps the connection that was not started.
+            // A failed start is logged and rethrown, so the caller does not wait for statuses
+            // that cannot arrive; _hubConnection keeps the connection that was not started, which
+            // Disconnect disposes.
             try
             {
                 await _hubConnection.StartAsync();
@@ -44,6 +45,7 @@ namespace LorbeTo.Services
             catch (Exception ex)
             {
                 Console.WriteLine("Failed to connect to SignalR: " + ex.Message);
+                throw;
             }
         }
 

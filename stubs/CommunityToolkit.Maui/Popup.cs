@@ -29,6 +29,9 @@ namespace CommunityToolkit.Maui.Views
 
     public static class PopupExtensions
     {
+        /// <summary>Shows the popup and returns at once, without waiting for it to close.</summary>
+        public static void ShowPopup(this Page page, Popup popup) => _ = page.ShowPopupAsync(popup);
+
         /// <summary>
         /// Pushes a modal ContentPage holding the popup; completes with the result given to
         /// <see cref="Popup.Close"/>, once that page has been popped.

@@ -6,8 +6,8 @@ using Mopups.Services;
 namespace LorbeTo.Services.CIServices;
 
 /// <summary>
-/// A single instance acts as the handle returned by Show and ShowPro; disposing it pops the top
-/// Mopups popup.
+/// A single instance acts as the handle returned by Show; disposing it pops the top Mopups popup.
+/// ShowPro returns a handle of its own, which closes the popup it showed.
 /// </summary>
 public class LoadingService : ILoadingService,IDisposable
 {
@@ -39,10 +39,16 @@ public class LoadingService : ILoadingService,IDisposable
 
         var loadingPopup = new LoadingPopupPro();
         // Shown through CommunityToolkit, not Mopups, so Dispose's Mopups pop does not close this
-        // popup.
-        await page.ShowPopupAsync(loadingPopup);
+        // popup; it is not awaited, as that wait ends only when the popup closes. The handle
+        // returned closes it.
+        page.ShowPopup(loadingPopup);
 
-        return this;
+        return new PopupHandle(loadingPopup);
+    }
+
+    sealed class PopupHandle(Popup popup) : IDisposable
+    {
+        public void Dispose() => popup.Close();
     }
 
 }

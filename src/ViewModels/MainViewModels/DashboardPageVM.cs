@@ -184,6 +184,8 @@ public partial class DashboardPageVM : ObservableObject, IRecipient<SessionMessa
         }
         catch (Exception ex)
         {
+            // A step that throws before the course load leaves the indicator on otherwise.
+            IsLoading = false;
             await CommonSettings.HandleExceptionAndShow(ex, nameof(DashboardPageVM),
                 "Please try after sometime");
         }
@@ -283,10 +285,11 @@ public partial class DashboardPageVM : ObservableObject, IRecipient<SessionMessa
                 {
                     IsNoData = false;
                     // TotalCount is read from the first item, assuming every item carries the same
-                    // server-wide total; with 20 loaded of a total of 45, more pages remain
-                    // pending.
+                    // server-wide total. Pending counts the server's pages, not the listed items,
+                    // which fall short when items are dropped: with pages of 20 and a total of 45,
+                    // pages 1 and 2 leave more pending.
                     var totalC = AllDatas[0].TotalCount;
-                    IsDatasPending = AllDatas.Count < totalC;
+                    IsDatasPending = PageNumber * PageSize < totalC;
                 }
                 else
                 {

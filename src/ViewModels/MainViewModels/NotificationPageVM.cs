@@ -117,6 +117,8 @@ public partial class NotificationPageVM : ObservableObject, IRecipient<PushNotif
             {
                 foreach (var notification in result.Result)
                 {
+                    // A page counted from the listed items can repeat some of them (see NextPage).
+                    if (AllNotifications.Any(n => n.NotificationId == notification.NotificationId)) continue;
                     notification.DisplayTime = FormatNotificationTime(notification.AddedOn);
                     AllNotifications.Add(notification);
                 }
@@ -124,7 +126,8 @@ public partial class NotificationPageVM : ObservableObject, IRecipient<PushNotif
             if (AllNotifications.Any())
             {
                 IsNoData = false;
-                var totalCount = AllNotifications[0].TotalCount;
+                // The total of this response: marking items read lowers it on the server.
+                var totalCount = result.Result.FirstOrDefault()?.TotalCount ?? 0;
                 IsDatasPending = AllNotifications.Count < totalCount;
                 var message = "IsUnRead";
                 WeakReferenceMessenger.Default.Send(new UnReadNoficationMessagingService(message));
@@ -172,7 +175,9 @@ public partial class NotificationPageVM : ObservableObject, IRecipient<PushNotif
         try
         {
             NextPageLoading = true;
-            PageNumber = PageNumber + 1;
+            // Items marked read leave the server's unread list, which moves the later ones forward,
+            // so the next page is counted from the items listed, not from the last page number.
+            PageNumber = AllNotifications.Count / PageSize + 1;
             await GetDataFromAPI(false);
         }
         catch (Exception ex)
@@ -259,9 +264,10 @@ public partial class NotificationPageVM : ObservableObject, IRecipient<PushNotif
     {
         try
         {
-            await _loading.Show();
-            var subscriptionResponse = await CommonSettings.CheckCourseSubscription(courseId);
-            _loading.Dispose();
+            // Each overlay closes when its call returns or throws.
+            ResponseDTO<bool> subscriptionResponse;
+            using (await _loading.Show())
+                subscriptionResponse = await CommonSettings.CheckCourseSubscription(courseId);
 
             if (!subscriptionResponse.IsSuccess)
             {
@@ -275,9 +281,9 @@ public partial class NotificationPageVM : ObservableObject, IRecipient<PushNotif
                 return;
             }
 
-            await _loading.Show();
-            var courseDetail = await CommonSettings.GetCourseDetails(courseId);
-            _loading.Dispose();
+            ResponseDTO<CourseDetailsResponseDTO> courseDetail;
+            using (await _loading.Show())
+                courseDetail = await CommonSettings.GetCourseDetails(courseId);
 
             if (!courseDetail.IsSuccess || courseDetail.Result == null)
             {

@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using DevExpress.Maui.Mvvm;
 using LorbeTo.Helpers;
 using LorbeTo.Models.ResponseModels;
+using LorbeTo.Models.ResponseModels.CommonModels;
 using LorbeTo.Services.CIServices;
 using LorbeTo.Services.IServices;
 using LorbeTo.Services.Messaging;
@@ -44,11 +45,11 @@ public partial class ProfilePageVM : ObservableObject, IRecipient<ProfileUpdateM
     {
         try
         {
-            await _loading.Show();
-            var d = await _studentService.GetUserBasicDetails();
-            // The overlay closes as soon as the call returns, before the result is checked, so it
-            // is gone on a failed response too.
-            _loading.Dispose();
+            ResponseDTO<UserBasicDetailsResponseDTO> d;
+            // The overlay closes as soon as the call returns or throws, before the result is
+            // checked, so it is gone on a failed response too.
+            using (await _loading.Show())
+                d = await _studentService.GetUserBasicDetails();
 
             // A failed response or null result leaves the previously shown values unchanged.
             if (d.IsSuccess)

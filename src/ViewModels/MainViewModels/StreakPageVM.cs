@@ -106,7 +106,7 @@ namespace LorbeTo.ViewModels.MainViewModels
                         foreach (var item in aPIResponse.Result)
                         {
                             // Highlight today's date
-                            item.TextColour = (item.Date == DateTime.Today) ? "#00000" : "#404040";
+                            item.TextColour = (item.Date == DateTime.Today) ? "#000000" : "#404040";
 
                             WeekDays.Add(item);
                         }

@@ -2,6 +2,7 @@ using CommunityToolkit.Maui.Views;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using LorbeTo.Helpers;
+using LorbeTo.Models.ResponseModels.CommonModels;
 using LorbeTo.Services.CIServices;
 using LorbeTo.Services.IServices;
 using LorbeTo.Views.ErrorPages;
@@ -59,11 +60,10 @@ namespace LorbeTo.ViewModels.StartViewModels
                 ActyIndtrIsrunning = true;
                 if (!string.IsNullOrEmpty(UserEmail))
                 {
-                    // If the reset call throws, Dispose is skipped and the loading overlay is left
-                    // to the exception path.
-                    await _loadingService.Show();
-                    var res = await _authServices.SendPasswordResetLink(UserEmail);
-                    _loadingService.Dispose();
+                    // The loading overlay closes when the reset call returns or throws.
+                    ResponseDTO<string> res;
+                    using (await _loadingService.Show())
+                        res = await _authServices.SendPasswordResetLink(UserEmail);
                     // IsSuccess and IsFailed are always set as opposites so only one result panel
                     // shows, with the server's message either way.
                     if (res.IsSuccess)

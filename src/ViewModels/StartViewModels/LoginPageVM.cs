@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using LorbeTo.Enums;
 using LorbeTo.Helpers;
 using LorbeTo.MessagingServices;
+using LorbeTo.Models.ResponseModels;
 using LorbeTo.Models.ResponseModels.CommonModels;
 using LorbeTo.Services.CIServices;
 using LorbeTo.Services.IServices;
@@ -64,11 +65,11 @@ namespace LorbeTo.ViewModels.StartViewModels
             {
                 if (!string.IsNullOrEmpty(UserEmail) && !string.IsNullOrEmpty(Passwordd))
                 {
-                    await _loadingService.Show();
-                    var apiResponse = await _authServices.CustomerLoginRequest(UserEmail, Passwordd);
+                    ResponseDTO<CustomerLoginResponseDTO> apiResponse;
                     // The loading overlay is closed before any alert is shown, so the alert is not
-                    // hidden behind it.
-                    _loadingService.Dispose();
+                    // hidden behind it, and when the request throws.
+                    using (await _loadingService.Show())
+                        apiResponse = await _authServices.CustomerLoginRequest(UserEmail, Passwordd);
                     if (apiResponse.IsSuccess)
                     {
                         // A blocked account comes back as a success carrying this exact message

@@ -3,6 +3,7 @@ using CommunityToolkit.Mvvm.Input;
 using LorbeTo.Helpers;
 using LorbeTo.Models.RequestModels;
 using LorbeTo.Models.ResponseModels;
+using LorbeTo.Models.ResponseModels.CommonModels;
 using LorbeTo.Services.CIServices;
 using LorbeTo.Services.IServices;
 using LorbeTo.Views.StartViews;
@@ -102,9 +103,10 @@ namespace LorbeTo.ViewModels.StartViewModels
                     registrResourcereDTO.Pwd = Password;
                     // A null referral code is sent as an empty string.
                     registrResourcereDTO.ReferalCode = ReferalCode ?? "";
-                    await _loadingService.Show();
-                    var registerUser = await _authService.RegisterNewStudent(registrResourcereDTO);
-                    _loadingService.Dispose();
+                    ResponseDTO<string> registerUser;
+                    // The overlay closes when the request returns or throws.
+                    using (await _loadingService.Show())
+                        registerUser = await _authService.RegisterNewStudent(registrResourcereDTO);
                     // Both a success flag and a non-null Result are required. Anything else falls
                     // through to the message checks below.
                     if (registerUser.IsSuccess && registerUser.Result != null)

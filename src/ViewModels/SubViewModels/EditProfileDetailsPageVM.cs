@@ -4,6 +4,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using LorbeTo.Helpers;
 using LorbeTo.Models.RequestModels;
 using LorbeTo.Models.ResponseModels;
+using LorbeTo.Models.ResponseModels.CommonModels;
 using LorbeTo.Services.IServices;
 using LorbeTo.Services.CIServices;
 using Microsoft.Maui.ApplicationModel;
@@ -120,9 +121,8 @@ namespace LorbeTo.ViewModels.SubViewModels
                 }
                 // The loading overlay covers only the profile fetch, not the country fetch above
                 // it.
-                await _loadingService.Show();
-                await BindDetails();
-                _loadingService.Dispose();
+                using (await _loadingService.Show())
+                    await BindDetails();
             }
             catch (Exception ex)
             {
@@ -211,19 +211,22 @@ namespace LorbeTo.ViewModels.SubViewModels
                         AddressLine2 = AddressLine2,
                         ProfileImage = ProfileImage
                     };
-                    await _loadingService.Show();
-                    var apiRes = await _studentService.UpdateStudentProfileResult(dto);
-                    _loadingService.Dispose();
+                    ResponseDTO<string> apiRes;
+                    // The overlay closes when the update returns or throws.
+                    using (await _loadingService.Show())
+                        apiRes = await _studentService.UpdateStudentProfileResult(dto);
                     if (apiRes.IsSuccess)
                     {
                         // Reloads from the server before notifying, so the values are refreshed
-                        // before the page closes.
+                        // before the page closes; a failed reload pops the page itself.
+                        var depth = Shell.Current.Navigation.NavigationStack.Count;
                         await BindDetails();
                         // Other screens that hold profile data listen for this message to refresh
                         // themselves.
                         WeakReferenceMessenger.Default.Send(new ProfileUpdateMessagingService("Updated"));
                         await CommonSettings.ShowAlert(apiRes.Message, "Info", "Ok");
-                        await Shell.Current.Navigation.PopAsync();
+                        if (Shell.Current.Navigation.NavigationStack.Count == depth)
+                            await Shell.Current.Navigation.PopAsync();
                     }
                     else
                     {

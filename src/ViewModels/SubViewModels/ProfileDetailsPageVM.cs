@@ -2,6 +2,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using LorbeTo.Helpers;
 using LorbeTo.Models.ResponseModels;
+using LorbeTo.Models.ResponseModels.CommonModels;
 using LorbeTo.Services.CIServices;
 using LorbeTo.Services.IServices;
 using System;
@@ -29,11 +30,11 @@ public partial class ProfileDetailsPageVM : ObservableValidator
     {
         try
         {
-            await _loadingService.Show();
-            var apiResult = await _studentService.GetUserProfileDetails();
-            // Closes the loader before any error dialog or navigation, so it does not cover them.
-            // If the call throws, this line is skipped.
-            _loadingService.Dispose();
+            ResponseDTO<ProfileDetailsResponseDTO> apiResult;
+            // Closes the loader before any error dialog or navigation, so it does not cover them,
+            // and when the call throws.
+            using (await _loadingService.Show())
+                apiResult = await _studentService.GetUserProfileDetails();
             // A success with no body is treated the same as a failure: the user is notified and
             // the page is popped.
             if (!apiResult.IsSuccess || apiResult.Result == null)

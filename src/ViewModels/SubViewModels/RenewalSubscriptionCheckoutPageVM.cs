@@ -189,9 +189,9 @@ namespace LorbeTo.ViewModels.SubViewModels
                 }
                 else if (selected?.CType?.Trim() == "Value")
                 {
-                    // A fixed-value coupon is subtracted as given, with no lower bound, so a value
-                    // above the grand total makes the total negative.
-                    var value = Convert.ToDecimal(selected.CValue);
+                    // A fixed-value coupon is subtracted as given, up to the grand total, so a
+                    // larger value brings the total to 0, not below.
+                    var value = Math.Min(Convert.ToDecimal(selected.CValue), GrandTotalAmount);
                     CouponDiscountAmount = value;
                     TotalOffandDiscountAmount += CouponDiscountAmount;
                     GrandTotalAmount -= CouponDiscountAmount;

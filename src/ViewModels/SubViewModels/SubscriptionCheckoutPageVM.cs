@@ -171,7 +171,8 @@ public partial class SubscriptionCheckoutPageVM : ObservableObject
             }
             else if (selected?.CType?.Trim() == "Value")
             {
-                var temp = Convert.ToDecimal(selected.CValue);
+                // Taken up to the grand total, so a larger value brings the total to 0, not below.
+                var temp = Math.Min(Convert.ToDecimal(selected.CValue), GrandTotalAmount);
                 CouponDiscountAmount = temp;
                 TotalOffandDiscountAmount += CouponDiscountAmount;
                 GrandTotalAmount -= CouponDiscountAmount;
@@ -234,11 +235,11 @@ public partial class SubscriptionCheckoutPageVM : ObservableObject
                 DurationType = IsMonthlyPlan ? "Monthly" : IsYearlyPlan ? "Yearly" : ""
             };
 
-            await _loading.Show();
-            var response = await _subscriptionService.CreateOrderAndInstaMojoPaymentRequest(request);
+            ResponseDTO<InstaMojoOrderResponse> response;
             // The loader is closed before the response is checked, so it does not stay open on the
-            // early return or on the error path.
-            _loading.Dispose();
+            // early return or on the error path, nor when the request throws.
+            using (await _loading.Show())
+                response = await _subscriptionService.CreateOrderAndInstaMojoPaymentRequest(request);
             if (response is null) return;
             if (response.IsSuccess && response.Result is not null)
             {

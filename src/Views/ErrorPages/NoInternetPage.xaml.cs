@@ -35,6 +35,8 @@ public partial class NoInternetPage : ContentPage
 
             if (isInternetAvailable)
             {
+                // The page closes now, so later connectivity changes no longer reach it.
+                Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
                 ChangeStatusBarColor(Colors.Green);
                 // Holds the green bar for one second before the notice.
                 await Task.Delay(1000);

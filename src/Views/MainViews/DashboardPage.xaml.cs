@@ -51,14 +51,20 @@ public partial class DashboardPage : ContentPage
         await MainThread.InvokeOnMainThreadAsync(CommonSettings.HideKeyboard);
     }
     
-    private void RefreshView_Refreshing(object sender, EventArgs e)
+    private async void RefreshView_Refreshing(object sender, EventArgs e)
     {
+        // An empty field raises no TextChanged when cleared, so the reload is done here then.
+        bool wasEmpty = string.IsNullOrEmpty(searchBar.Text);
         searchBar.Text = "";
         _vm.SearchText = "";
         _vm.PlaceholderText = "Search Products";
-        // Clears the spinner at once; clearing the text here raises TextChanged, which does the
+        // Clears the spinner at once; clearing a text here raises TextChanged, which does the
         // reload.
         _vm.IsRefreshing = false;
+        if (wasEmpty)
+        {
+            await _vm.GetDataFromAPI(true);
+        }
     }
 
     private async void Search_TextChanged(object sender, TextChangedEventArgs e)

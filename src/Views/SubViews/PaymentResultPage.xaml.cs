@@ -15,6 +15,8 @@ public partial class PaymentResultPage : ContentPage
 {
     
     private readonly ISubscriptionService _subscriptionService;
+    // Set once the status check has ended, whatever its outcome; back is blocked only until then.
+    private bool _statusChecked;
     public PaymentResultPage(string orderGuid,Uri uri)
     {
         InitializeComponent();
@@ -38,9 +40,9 @@ public partial class PaymentResultPage : ContentPage
     }
     private void OnShellNavigating(object sender, ShellNavigatingEventArgs e)
     {
-        // Only Pop is cancelled; other navigation, such as PopToRootAsync after success, still
-        // goes through.
-        if (e.Source == ShellNavigationSource.Pop)
+        // Only Pop is cancelled, and only while the status is being checked; other navigation,
+        // such as PopToRootAsync after success, still goes through.
+        if (e.Source == ShellNavigationSource.Pop && !_statusChecked)
         {
             e.Cancel();
             // The alert is posted rather than awaited here because the navigating handler is
@@ -73,6 +75,10 @@ public partial class PaymentResultPage : ContentPage
         {
             await CommonSettings.HandleExceptionAndShow(ex, "PaymentResultPage", "Please try after sometime");
         }
+        finally
+        {
+            _statusChecked = true;
+        }
     }
     public async Task UpdatePaymentStatus(OrderStatusChangeRequest requestDTO)
     {
@@ -95,7 +101,7 @@ public partial class PaymentResultPage : ContentPage
             }
             else
             {
-                // On failure the page stays open, so back remains blocked.
+                // On failure the page stays open, and back leaves it.
                 await CommonSettings.ShowAlert("Your Payment Was Failed", "Payment Issue", "Ok");
             }
             
