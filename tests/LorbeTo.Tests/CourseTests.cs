@@ -57,6 +57,9 @@ public class CourseTests
         await app.Phone.WaitFor(() => vm.DataTittle == "No Courses Found" && vm.IsNoData);
         await app.Type("searchBar", "");
         await app.Phone.WaitFor(() => vm.AllDatas.Count == 12);
+        AddCourses(app, "Free", 1); // a Business course; pulling with the field already empty reloads
+        await app.Phone.Run(() => TestApp.Descendants(app.Page).OfType<RefreshView>().Single().IsRefreshing = true);
+        await app.Phone.WaitFor(() => vm.AllDatas.Count == 13 && !vm.IsRefreshing, what: "the new course listed");
 
         await TapText(app, "\uE429");
         await app.Phone.WaitForPage<LorbeTo.Views.Popups.FilterPopup>();

@@ -15,10 +15,20 @@ public class LaunchTests
     }
 
     [Fact]
-    public async Task OfflineShowsNoInternet()
+    public async Task OfflineShowsNoInternetUntilOnlineAndLaterChangesLeaveOtherPages()
     {
         using var app = TestApp.Start(online: false);
         await app.Phone.WaitForPage<NoInternetPage>();
+        app.Phone.Online = true;
+        await app.Phone.WaitForPage<LoginPage>();
+        await app.Click("signuplbl");
+        await app.Phone.WaitForPage<RegistrationPage>();
+
+        app.Phone.Online = false;
+        app.Phone.Online = true;
+        await Task.Delay(1500); // the no-internet page pops one second after internet returns
+        Assert.IsType<RegistrationPage>(app.Page);
+        Assert.Single(app.Phone.Lines, l => l.Contains("We are back"));
     }
 
     [Fact]

@@ -116,6 +116,26 @@ public class NotificationStreakTests
     }
 
     [Fact]
+    public async Task PagingAfterMarkingOneReadSkipsNone()
+    {
+        using var app = TestApp.Start();
+        await app.SignIn();
+        Arrange(app, db => { for (int i = 0; i < 12; i++) db.Notify(db.Students[0], "General", $"Note {i}", "Hello."); });
+        var vm = await OpenNotifications(app, 10);
+        await app.Click(TestApp.Descendants(Row(app, vm.AllNotifications[0])).OfType<Label>().Single(l => l.Text == "Mark As Read"));
+        await app.Phone.WaitFor(() => vm.AllNotifications.Count == 9, what: "one removed");
+
+        var list = await app.Phone.Run(() => TestApp.Descendants(app.Page).OfType<DevExpress.Maui.CollectionView.DXCollectionView>().Single());
+        for (int i = 0; i < 4 && vm.IsDatasPending; i++)
+        {
+            await app.Phone.Run(list.SendRemainingItemsThresholdReached);
+            await app.Phone.WaitFor(() => !vm.NextPageLoading);
+        }
+        Assert.Equal(14, vm.AllNotifications.Select(n => n.NotificationId).Distinct().Count()); // the 14 still unread
+        Assert.False(vm.IsDatasPending);
+    }
+
+    [Fact]
     public void RelativeTimeLabels()
     {
         var now = DateTime.UtcNow;

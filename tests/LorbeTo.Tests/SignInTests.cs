@@ -180,6 +180,35 @@ public class SignInTests
         await Task.Delay(500);
         Assert.Single(app.Phone.Alerts, a => a.Title == "Session Expired");
         Assert.IsType<LoginPage>(app.Page);
+
+        // signed in again, the new session's expiry is reported too
+        await SignInAndLoadHome(app);
+        await StoreExpiredSession(app);
+        await app.Phone.Run(() => Shell.Current.GoToAsync("//StreakPage"));
+        await app.Phone.WaitFor(() => app.Phone.Alerts.Count(a => a.Title == "Session Expired") == 2, what: "the second session's expiry");
+        await app.Phone.WaitForPage<LoginPage>();
+    }
+
+    [Fact]
+    public async Task AFailedRefreshShowsSessionExpiredInEachSession()
+    {
+        using var app = TestApp.Start();
+        var me = Student(app, TestApp.Email);
+        await app.Phone.WaitForPage<LoginPage>();
+        await app.Phone.Run(() => Preferences.Set("DeviceToken", "fcm-token-3"));
+        NewProcess();
+        for (int session = 1; session <= 2; session++)
+        {
+            me.DeviceTokens.Remove("fcm-token-3");
+            await SignInAndLoadHome(app);
+            await app.Phone.WaitFor(() => me.DeviceTokens.Contains("fcm-token-3"), what: "the device token activated with the new token");
+            await StoreExpiredSession(app);
+            await app.Phone.Run(() => SecureStorage.Default.SetAsync("JWTREFToken", "unknown"));
+
+            Assert.Equal("Invalid", await app.Phone.Run(() => AuthHelper.GetValidToken()));
+            await app.Phone.WaitFor(() => app.Phone.Alerts.Count(a => a.Title == "Session Expired") == session, what: $"Session Expired {session}");
+            await app.Phone.WaitForPage<LoginPage>();
+        }
     }
 
     [Fact]
@@ -220,6 +249,14 @@ public class SignInTests
 
     static Store Db(TestApp app) => app.Server.Services.GetRequiredService<Store>();
 
+    /// <summary>Signs in and waits until Home's sections have loaded with the new token.</summary>
+    static async Task SignInAndLoadHome(TestApp app)
+    {
+        await app.SignIn();
+        var home = (ViewModels.MainViewModels.HomePageVM)app.Page.BindingContext;
+        await app.Phone.WaitFor(() => home.IsGrowHasData && home.IsLearnHasData && home.IsFreeHasData);
+    }
+
     static Student Student(TestApp app, string email) => Db(app).Students.Single(s => s.Email == email);
 
     static async Task<(string Access, string Refresh)> Tokens(TestApp app) =>
@@ -248,7 +285,7 @@ public class SignInTests
         return (access, refresh);
     }
 
-    /// <summary>The app's once-per-process "Session Expired" flag starts unset, as in a newly started app process.</summary>
+    /// <summary>The app's once-per-session "Session Expired" flags start unset, as in a newly started app process.</summary>
     static void NewProcess()
     {
         foreach (var type in new[] { typeof(CommonSettings), typeof(AuthHelper) })

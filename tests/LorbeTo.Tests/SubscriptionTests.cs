@@ -112,6 +112,21 @@ public class SubscriptionTests
         await app.Phone.WaitForPage<ProfilePage>();
     }
 
+    [Fact]
+    public async Task PaymentResultLetsBackLeaveOnceTheStatusCheckHasFailed()
+    {
+        using var app = TestApp.Start();
+        await app.SignIn();
+        await app.Phone.Run(() => Shell.Current.Navigation.PushAsync(new PaymentResultPage(Guid.NewGuid().ToString(),
+            new Uri("myapp://payment-complete?payment_id=p1&order_id=o1&signature=s1"))));
+        await app.Phone.WaitForPage<PaymentResultPage>();
+        await app.Phone.WaitForLine("SNACKBAR: Please try after sometime"); // the server has no such status check
+        await Task.Delay(300);
+        await app.Phone.Back();
+        await app.Phone.WaitForPage<HomePage>();
+        Assert.DoesNotContain(app.Phone.Alerts, a => a.Message.StartsWith("Please wait until your transaction"));
+    }
+
     static Store Store(TestApp app) => app.Server.Services.GetRequiredService<Store>();
 
     /// <summary>From a course page's Subscribe to the plans, the course's plan preselected.</summary>

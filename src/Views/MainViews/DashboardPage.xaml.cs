@@ -53,8 +53,9 @@ public partial class DashboardPage : ContentPage
     
     private async void RefreshView_Refreshing(object sender, EventArgs e)
     {
-        // An empty field raises no TextChanged when cleared, so the reload is done here then.
-        bool wasEmpty = string.IsNullOrEmpty(searchBar.Text);
+        // Clearing a field that already holds "" raises no TextChanged, so the reload is done
+        // here then.
+        bool wasEmpty = searchBar.Text == "";
         searchBar.Text = "";
         _vm.SearchText = "";
         _vm.PlaceholderText = "Search Products";
