@@ -117,13 +117,15 @@ public class SubscriptionTests
     {
         using var app = TestApp.Start();
         await app.SignIn();
+        await app.Phone.Run(() => Shell.Current.GoToAsync("CourseAvailPage?CourseId=8")); // a page below, as the checkout is
+        await app.Phone.WaitForPage<CourseAvailPage>();
         await app.Phone.Run(() => Shell.Current.Navigation.PushAsync(new PaymentResultPage(Guid.NewGuid().ToString(),
             new Uri("myapp://payment-complete?payment_id=p1&order_id=o1&signature=s1"))));
         await app.Phone.WaitForPage<PaymentResultPage>();
         await app.Phone.WaitForLine("SNACKBAR: Please try after sometime"); // the server has no such status check
         await Task.Delay(300);
         await app.Phone.Back();
-        await app.Phone.WaitForPage<HomePage>();
+        await app.Phone.WaitForPage<CourseAvailPage>();
         Assert.DoesNotContain(app.Phone.Alerts, a => a.Message.StartsWith("Please wait until your transaction"));
     }
 
