@@ -121,8 +121,9 @@ namespace LorbeTo.ViewModels.SubViewModels
                 }
                 // The loading overlay covers only the profile fetch, not the country fetch above
                 // it.
-                using (await _loadingService.Show())
-                    await BindDetails();
+                await _loadingService.Show();
+                await BindDetails();
+                _loadingService.Dispose();
             }
             catch (Exception ex)
             {

@@ -59,7 +59,7 @@ public partial class DashboardPage : ContentPage
         searchBar.Text = "";
         _vm.SearchText = "";
         _vm.PlaceholderText = "Search Products";
-        // Clears the spinner at once; clearing a text here raises TextChanged, which does the
+        // Clears the spinner at once; clearing the text here raises TextChanged, which does the
         // reload.
         _vm.IsRefreshing = false;
         if (wasEmpty)
