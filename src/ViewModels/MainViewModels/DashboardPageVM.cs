@@ -108,20 +108,20 @@ public partial class DashboardPageVM : ObservableObject, IRecipient<SessionMessa
                     // Only a plan already stored on App drives the initial selection; when it is
                     // null, SelectedSubscriptionType keeps its previous value and no entry is
                     // marked.
-                    var firstType = App.HomeSelectedSubscriptionPlan;
-                    if (firstType != null)
+                    var storedPlan = App.HomeSelectedSubscriptionPlan;
+                    if (storedPlan != null)
                     {
                         // The cached plan object is marked and assigned as the selection, but its
                         // identity can differ from the instances just added; the loop below
                         // re-marks the list by SubKeyWord so exactly the matching entries show as
                         // selected.
-                        firstType.IsSelected = true;
-                        App.ClickedSubscriptionPlan = firstType.SubKeyWord ?? "";
-                        SelectedSubscriptionType = firstType;
+                        storedPlan.IsSelected = true;
+                        App.ClickedSubscriptionPlan = storedPlan.SubKeyWord ?? "";
+                        SelectedSubscriptionType = storedPlan;
 
                         AllHomeSubscriptionPlans.ForEach(s =>
                         {
-                            s.IsSelected = (s.SubKeyWord == firstType.SubKeyWord);
+                            s.IsSelected = (s.SubKeyWord == storedPlan.SubKeyWord);
                         });
                     }
                 });
@@ -356,34 +356,34 @@ public partial class DashboardPageVM : ObservableObject, IRecipient<SessionMessa
             int count = 0;
             await MainThread.InvokeOnMainThreadAsync(() =>
             {
-                var cts = App.CategoryIds;
-                var its = App.InstructorIds;
-                var sfb = App.SortByFilter;
-                if (!string.IsNullOrWhiteSpace(cts))
+                var categoryIds = App.CategoryIds;
+                var instructorIds = App.InstructorIds;
+                var sortByFilter = App.SortByFilter;
+                if (!string.IsNullOrWhiteSpace(categoryIds))
                 {
-                    CategoryIds = cts;
+                    CategoryIds = categoryIds;
                     count++;
                 }
                 else
                 {
                     CategoryIds = null;
                 }
-                if (!string.IsNullOrWhiteSpace(its))
+                if (!string.IsNullOrWhiteSpace(instructorIds))
                 {
-                    InstructorIds = its;
+                    InstructorIds = instructorIds;
                     count++;
                 }
                 else
                 {
                     InstructorIds = null;
                 }
-                if (!string.IsNullOrWhiteSpace(sfb))
+                if (!string.IsNullOrWhiteSpace(sortByFilter))
                 {
                     // An "All" sort value in any letter case means no sort, and it is not counted
                     // as a filter.
-                    if (sfb.ToLower() != "all")
+                    if (sortByFilter.ToLower() != "all")
                     {
-                        SortByFilter = sfb;
+                        SortByFilter = sortByFilter;
                         count++;
                     }
                     else

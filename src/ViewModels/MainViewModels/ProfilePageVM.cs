@@ -45,18 +45,18 @@ public partial class ProfilePageVM : ObservableObject, IRecipient<ProfileUpdateM
     {
         try
         {
-            ResponseDTO<UserBasicDetailsResponseDTO> d;
+            ResponseDTO<UserBasicDetailsResponseDTO> response;
             // The overlay closes as soon as the call returns or throws, before the result is
             // checked, so it is gone on a failed response too.
             using (await _loading.Show())
-                d = await _studentService.GetUserBasicDetails();
+                response = await _studentService.GetUserBasicDetails();
 
             // A failed response or null result leaves the previously shown values unchanged.
-            if (d.IsSuccess)
+            if (response.IsSuccess)
             {
-                if (d.Result != null)
+                if (response.Result != null)
                 {
-                    UserBasicDetailsResponseDTO details = d.Result;
+                    UserBasicDetailsResponseDTO details = response.Result;
                     // Setters raise change notifications for bound views, and messages can arrive
                     // on any thread, so updates run on the main thread.
                     await MainThread.InvokeOnMainThreadAsync(() =>
@@ -65,7 +65,7 @@ public partial class ProfilePageVM : ObservableObject, IRecipient<ProfileUpdateM
                         UserName = details.FirstName + " " + details.LastName;
                         UserEmail = details.EmailAddress;
                         UserMobile = details.PhoneNumber;
-                        UserProfile = !string.IsNullOrWhiteSpace(details.ProfileImage) ? $"{details.ProfileImage}" : "image_empty.png";
+                        UserProfile = !string.IsNullOrWhiteSpace(details.ProfileImage) ? details.ProfileImage : "image_empty.png";
                         ReferalCode = details.RefCode;
                         AdminWhatsApp = details.AdminWhatsAppNumber;
                     });

@@ -259,8 +259,7 @@ namespace LorbeTo.ViewModels.MainViewModels
         {
             try
             {
-                // CourseId is converted to int for the subscription check.
-                var aPIResponse = await _studentService.CheckCourseSubscription(Convert.ToInt32(courseDetails.CourseId));
+                var aPIResponse = await _studentService.CheckCourseSubscription(courseDetails.CourseId);
                 if (aPIResponse != null)
                 {
                     // Both the API success flag and a 200 response code are needed. Anything else
@@ -313,7 +312,7 @@ namespace LorbeTo.ViewModels.MainViewModels
                         {
                             //set the plan type for subscription page to display
                             App.ClickedSubscriptionPlan = courseDetails.SText;
-                            App.SubscriptionClickedCourseId = Convert.ToInt32(courseDetails.CourseId);
+                            App.SubscriptionClickedCourseId = courseDetails.CourseId;
                             await Shell.Current.GoToAsync(nameof(SubscriptionPage), true);
                         }
                     }

@@ -109,9 +109,9 @@ namespace LorbeTo.ViewModels.StartViewModels
         /// Returns null when the value has text, so callers can treat null as "no error"; also
         /// flips HasError on failure.
         /// </summary>
-        public string GetNullError(string pickerSelectedItem)
+        public string GetNullError(string value)
         {
-            if (string.IsNullOrEmpty(pickerSelectedItem))
+            if (string.IsNullOrEmpty(value))
             {
                 HasError = true;
                 return "Field cannot be empty";

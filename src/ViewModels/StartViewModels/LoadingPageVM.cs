@@ -136,8 +136,8 @@ namespace LorbeTo.ViewModels.StartViewModels
                 var userCred = Preferences.Get("UserCredentials", string.Empty);
                 if (string.IsNullOrWhiteSpace(userCred))
                 {
-                    // Navigate to welcome page if no credentials
-                    await NavigateToWelcomePageAsync();
+                    // Navigate to login page if no credentials
+                    await NavigateToLoginPageAsync();
                     return;
                 }
 
@@ -208,7 +208,7 @@ namespace LorbeTo.ViewModels.StartViewModels
             await Shell.Current.GoToAsync($"//{pageName}");
         }
 
-        private async Task NavigateToWelcomePageAsync()
+        private async Task NavigateToLoginPageAsync()
         {
             await Shell.Current.GoToAsync("//LoginPage");
         }

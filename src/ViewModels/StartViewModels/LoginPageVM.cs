@@ -103,7 +103,7 @@ namespace LorbeTo.ViewModels.StartViewModels
                                 // streak call, so those steps see the logged-in user.
                                 App.UserCredentials = apiResponse.Result;
                                 await AuthHelper.ResetCredential(apiResponse.Result, true);
-                                var setcount = await _studentService.CreateNewDailyStreak();
+                                await _studentService.CreateNewDailyStreak();
                                 // This is sent only after the credentials are stored, so listeners
                                 // that reload their data read the new session.
                                 WeakReferenceMessenger.Default.Send(new SessionMessagingService(MessagingTypes.ResetData.ToString()));
@@ -162,9 +162,9 @@ namespace LorbeTo.ViewModels.StartViewModels
         public string PasswordError { get; set; }
         public bool HasPasswordError { get; set; }
 
-        public string GetNullError(string pickerSelectedItem)
+        public string GetNullError(string value)
         {
-            if (string.IsNullOrEmpty(pickerSelectedItem))
+            if (string.IsNullOrEmpty(value))
             {
                 HasError = true;
                 return "Field cannot be empty";

@@ -92,21 +92,21 @@ namespace LorbeTo.ViewModels.StartViewModels
                 ActyIndtrIsrunning = true;
                 if (!HasError)
                 {
-                    StudentRegistrationRequestDTO registrResourcereDTO = new();
-                    registrResourcereDTO.FirstName = UserFirsName;
-                    registrResourcereDTO.LastName = UserLasName;
-                    registrResourcereDTO.EmailAddress = UserEmail;
-                    registrResourcereDTO.PhoneNo = UserPhone;
+                    StudentRegistrationRequestDTO registrationRequest = new();
+                    registrationRequest.FirstName = UserFirsName;
+                    registrationRequest.LastName = UserLasName;
+                    registrationRequest.EmailAddress = UserEmail;
+                    registrationRequest.PhoneNo = UserPhone;
                     // Country is always sent as an empty string. SelecetedCountry is not part of
                     // the request.
-                    registrResourcereDTO.Country = "";
-                    registrResourcereDTO.Pwd = Password;
+                    registrationRequest.Country = "";
+                    registrationRequest.Pwd = Password;
                     // A null referral code is sent as an empty string.
-                    registrResourcereDTO.ReferalCode = ReferalCode ?? "";
+                    registrationRequest.ReferalCode = ReferalCode ?? "";
                     ResponseDTO<string> registerUser;
                     // The overlay closes when the request returns or throws.
                     using (await _loadingService.Show())
-                        registerUser = await _authService.RegisterNewStudent(registrResourcereDTO);
+                        registerUser = await _authService.RegisterNewStudent(registrationRequest);
                     // Both a success flag and a non-null Result are required. Anything else falls
                     // through to the message checks below.
                     if (registerUser.IsSuccess && registerUser.Result != null)
@@ -188,9 +188,9 @@ namespace LorbeTo.ViewModels.StartViewModels
         public string CountryError { get; set; }
         public bool HasCountryError { get; set; }
 
-        public string GetNullError(string pickerSelectedItem)
+        public string GetNullError(string value)
         {
-            if (string.IsNullOrEmpty(pickerSelectedItem))
+            if (string.IsNullOrEmpty(value))
             {
                 HasError = true;
                 return "Field cannot be empty";

@@ -100,22 +100,22 @@ public partial class CourseAvailPageVM : ObservableObject, IQueryAttributable
 
                     // SubscriptionType holds several tiers split by '|', e.g. "Free|Grow" gives
                     // ["free","grow"], and the badge shows Grow.
-                    var res2 = CourseDetails?.SubscriptionType?.Split('|').Select(s => s.ToLower()).ToArray();
+                    var subscriptionTypes = CourseDetails?.SubscriptionType?.Split('|').Select(s => s.ToLower()).ToArray();
 
-                    if (res2 != null && res2.Length != 0 && CourseDetails != null)
+                    if (subscriptionTypes != null && subscriptionTypes.Length != 0 && CourseDetails != null)
                     {
                         // The order sets priority: Grow beats Learn, and Learn beats Free.
-                        if (res2.Contains("grow"))
+                        if (subscriptionTypes.Contains("grow"))
                         {
                             SIconSrc = "grow.png";
                             SText = "Grow";
                         }
-                        else if (res2.Contains("learn"))
+                        else if (subscriptionTypes.Contains("learn"))
                         {
                             SIconSrc = "learn.png";
                             SText = "Learn";
                         }
-                        else if (res2.Contains("free"))
+                        else if (subscriptionTypes.Contains("free"))
                         {
                             SIconSrc = "free.png";
                             SText = "Free";
@@ -188,7 +188,7 @@ public partial class CourseAvailPageVM : ObservableObject, IQueryAttributable
 
             if (CourseDetails != null)
             {
-                var webHost = $"{CommonSettings.WebHostUrl}";
+                var webHost = CommonSettings.WebHostUrl;
                 string cid = CourseId.ToString();
                 string uid = CourseDetails.UserGuid ?? "";
                 string pkv = CourseDetails.PassKey ?? "";

@@ -82,13 +82,13 @@ public partial class CourseNotAvailPageVM : ObservableObject, IQueryAttributable
         }
         CourseDetails = response.Result;
 
-        var cap = CourseDetails?.SubscriptionType?.Split("|");
+        var subscriptionTypes = CourseDetails?.SubscriptionType?.Split("|");
 
-        if (cap != null && cap.Length > 0 && CourseDetails != null)
+        if (subscriptionTypes != null && subscriptionTypes.Length > 0 && CourseDetails != null)
         {
             // Only the last '|'-separated segment decides the tier, compared case-insensitively
             // after trimming; any other value leaves the previous icon and text unchanged.
-            switch (cap[cap.Length - 1].ToLower().Trim())
+            switch (subscriptionTypes[subscriptionTypes.Length - 1].ToLower().Trim())
             {
                 case "free":
                     SIconSrc = "free.png";

@@ -96,8 +96,8 @@ namespace LorbeTo.ViewModels.SubViewModels
         {
             try
             {
-                var vTAPIResponse = await _masterService.GetAllCountries();
-                if (vTAPIResponse.IsSuccess && vTAPIResponse.Result != null)
+                var countriesResponse = await _masterService.GetAllCountries();
+                if (countriesResponse.IsSuccess && countriesResponse.Result != null)
                 {
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
@@ -107,7 +107,7 @@ namespace LorbeTo.ViewModels.SubViewModels
                         {
                             AllCountries.Clear();
                         }
-                        foreach (var item in vTAPIResponse.Result)
+                        foreach (var item in countriesResponse.Result)
                         {
                             // The service returns plain names, and each one is wrapped so the
                             // picker can bind to CountryName.
@@ -342,9 +342,9 @@ namespace LorbeTo.ViewModels.SubViewModels
         /// Returns the message and sets HasError as a side effect. It never clears HasError; only
         /// ValidationMedhod resets it.
         /// </summary>
-        public string? GetNullError(string pickerSelectedItem)
+        public string? GetNullError(string value)
         {
-            if (string.IsNullOrEmpty(pickerSelectedItem))
+            if (string.IsNullOrEmpty(value))
             {
                 HasError = true;
                 return "Field cannot be empty";

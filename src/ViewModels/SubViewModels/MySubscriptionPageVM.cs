@@ -65,14 +65,14 @@ public partial class MySubscriptionPageVM : ObservableObject, IRecipient<Session
             IsActiveTab = true;
             IsExpiredTab = false;
 
-            var APIResponseCats = await _studentService.GetStudentSubscriptionPlan();
-            if (APIResponseCats.IsSuccess)
+            var subscriptionsResponse = await _studentService.GetStudentSubscriptionPlan();
+            if (subscriptionsResponse.IsSuccess)
             {
                 await MainThread.InvokeOnMainThreadAsync(() =>
                 {
-                    if (APIResponseCats.Result is not null)
+                    if (subscriptionsResponse.Result is not null)
                     {
-                        CategorizeSubscriptions(APIResponseCats.Result);
+                        CategorizeSubscriptions(subscriptionsResponse.Result);
                         // A response whose plans all land in neither list still counts as having
                         // no subscriptions.
                         HasSubScriptions = AllActiveSubscriptions.Any() || AllExpiredSubscriptions.Any();

@@ -128,8 +128,8 @@ namespace LorbeTo.ViewModels.SubViewModels
                 AppliedCoupon = null;
                 CouponDiscountAmount = 0;
 
-                var APIResponse = await _subscriptionService.GetAllAvailableCoupons();
-                if (APIResponse.IsSuccess && APIResponse.Result != null)
+                var couponsResponse = await _subscriptionService.GetAllAvailableCoupons();
+                if (couponsResponse.IsSuccess && couponsResponse.Result != null)
                 {
                     // Ensure UI updates happen on the main thread
                     await MainThread.InvokeOnMainThreadAsync(() =>
@@ -139,7 +139,7 @@ namespace LorbeTo.ViewModels.SubViewModels
                             AllCouponCodes.Clear();
                         }
 
-                        foreach (var c in APIResponse.Result)
+                        foreach (var c in couponsResponse.Result)
                         {
                             AllCouponCodes.Add(c);
                         }
@@ -182,8 +182,7 @@ namespace LorbeTo.ViewModels.SubViewModels
                     // The percentage is taken from the current grand total, which RemoveCoupon
                     // above has just restored to the selling price. Example: 999 at 10% gives 99.9
                     // off, leaving 899.1.
-                    decimal discAmount = GrandTotalAmount * Convert.ToDecimal(selected.CValue) / 100M;
-                    CouponDiscountAmount = discAmount;
+                    CouponDiscountAmount = GrandTotalAmount * Convert.ToDecimal(selected.CValue) / 100M;
                     TotalOffandDiscountAmount += CouponDiscountAmount;
                     GrandTotalAmount -= CouponDiscountAmount;
                 }
@@ -191,8 +190,7 @@ namespace LorbeTo.ViewModels.SubViewModels
                 {
                     // A fixed-value coupon is subtracted as given, up to the grand total, so a
                     // larger value brings the total to 0, not below.
-                    var value = Math.Min(Convert.ToDecimal(selected.CValue), GrandTotalAmount);
-                    CouponDiscountAmount = value;
+                    CouponDiscountAmount = Math.Min(Convert.ToDecimal(selected.CValue), GrandTotalAmount);
                     TotalOffandDiscountAmount += CouponDiscountAmount;
                     GrandTotalAmount -= CouponDiscountAmount;
                 }

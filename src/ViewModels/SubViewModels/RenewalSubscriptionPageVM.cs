@@ -44,7 +44,7 @@ public partial class RenewalSubscriptionPageVM : ObservableObject
     [RelayCommand]
     public async Task Functions()
     {
-        ResponseDTO<List<SubscriptionResponseDTO>> aPIResponseCats;
+        ResponseDTO<List<SubscriptionResponseDTO>> plansResponse;
         try
         {
             IsLoading = true;
@@ -52,8 +52,8 @@ public partial class RenewalSubscriptionPageVM : ObservableObject
             // shown on load.
             IsMonthlyTab = true;
             IsYearlyTab = false;
-            aPIResponseCats = await _subscriptionService.GetAllSubscriptionPlans();
-            if (aPIResponseCats.IsSuccess && aPIResponseCats.Result != null)
+            plansResponse = await _subscriptionService.GetAllSubscriptionPlans();
+            if (plansResponse.IsSuccess && plansResponse.Result != null)
             {
                 // Rebuilding the bound collection happens on the main thread because the UI
                 // observes it; the service call itself stays off it.
@@ -63,7 +63,7 @@ public partial class RenewalSubscriptionPageVM : ObservableObject
                     {
                         AllSubscriptionsPlans.Clear();
                     }
-                    foreach (var item in aPIResponseCats.Result)
+                    foreach (var item in plansResponse.Result)
                     {
                         if(item.SubKeyWord != "Free")
                         {

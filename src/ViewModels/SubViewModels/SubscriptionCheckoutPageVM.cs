@@ -162,8 +162,7 @@ public partial class SubscriptionCheckoutPageVM : ObservableObject
             {
                 // The percentage is taken from the grand total without any coupon, which equals
                 // the selling subtotal. For example, 999 at 10% gives 99.9, leaving 899.1.
-                var temp = GrandTotalAmount * Convert.ToDecimal(selected.CValue) / 100;
-                CouponDiscountAmount = temp;
+                CouponDiscountAmount = GrandTotalAmount * Convert.ToDecimal(selected.CValue) / 100;
 
                 TotalOffandDiscountAmount += CouponDiscountAmount;
 
@@ -172,8 +171,7 @@ public partial class SubscriptionCheckoutPageVM : ObservableObject
             else if (selected?.CType?.Trim() == "Value")
             {
                 // Taken up to the grand total, so a larger value brings the total to 0, not below.
-                var temp = Math.Min(Convert.ToDecimal(selected.CValue), GrandTotalAmount);
-                CouponDiscountAmount = temp;
+                CouponDiscountAmount = Math.Min(Convert.ToDecimal(selected.CValue), GrandTotalAmount);
                 TotalOffandDiscountAmount += CouponDiscountAmount;
                 GrandTotalAmount -= CouponDiscountAmount;
             }

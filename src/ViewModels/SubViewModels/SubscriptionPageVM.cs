@@ -50,8 +50,8 @@ namespace LorbeTo.ViewModels.SubViewModels
                 IsYearlyTab = false;
                 // Reloads the plan list from the service each time the command runs; the finally
                 // block always clears IsLoading, even when the call throws.
-                var aPIResponseCats = await _subscriptionService.GetAllSubscriptionPlans();
-                if (aPIResponseCats.IsSuccess && aPIResponseCats.Result != null)
+                var plansResponse = await _subscriptionService.GetAllSubscriptionPlans();
+                if (plansResponse.IsSuccess && plansResponse.Result != null)
                 {
                     // Collection edits and property changes are made on the main thread because
                     // the bound UI observes AllSubscriptionsPlans and SelectedItem.
@@ -62,21 +62,21 @@ namespace LorbeTo.ViewModels.SubViewModels
                             // Clearing first keeps repeated runs from adding the same plans twice.
                             AllSubscriptionsPlans.Clear();
                         }
-                        foreach (var cat in aPIResponseCats.Result)
+                        foreach (var plan in plansResponse.Result)
                         {
                             // Plans whose SubKeyWord is exactly "Free" are never listed; the
                             // comparison is case-sensitive.
-                            if (cat.SubKeyWord != "Free")
+                            if (plan.SubKeyWord != "Free")
                             {
                                 // IsSelected is only overwritten when a plan was chosen earlier;
                                 // otherwise each plan keeps the flag it arrived with.
                                 if (!string.IsNullOrEmpty(App.ClickedSubscriptionPlan))
                                 {
-                                    cat.IsSelected = cat.SubKeyWord == App.ClickedSubscriptionPlan;
+                                    plan.IsSelected = plan.SubKeyWord == App.ClickedSubscriptionPlan;
                                 }
-                                cat.IsMonthlyTab = IsMonthlyTab;
-                                cat.IsYearlyTab = IsYearlyTab;
-                                AllSubscriptionsPlans.Add(cat);
+                                plan.IsMonthlyTab = IsMonthlyTab;
+                                plan.IsYearlyTab = IsYearlyTab;
+                                AllSubscriptionsPlans.Add(plan);
                             }
                         }
                         if (AllSubscriptionsPlans.Any())
