@@ -292,8 +292,7 @@ namespace LorbeTo.Helpers
         }
         public static async Task<bool> ShowOptions(string message, string option1, string option2, string tiitle = "Info")
         {
-            bool answer = await Shell.Current.DisplayAlert(tiitle, message, option1, option2);
-            return answer;
+            return await Shell.Current.DisplayAlert(tiitle, message, option1, option2);
         }
         public static MultipartFormDataContent ObjectToMultipartFormData(object obj)
         {
@@ -322,7 +321,7 @@ namespace LorbeTo.Helpers
             var cancellationTokenSource = new CancellationTokenSource();
             var snackbarOptions = new SnackbarOptions
             {
-                BackgroundColor = Color.FromRgba("#000000"),
+                BackgroundColor = Colors.Black,
                 TextColor = Colors.White,
                 ActionButtonTextColor = Colors.White,
                 CornerRadius = new CornerRadius(10),

@@ -30,8 +30,7 @@ public partial class HomePage : ContentPage
         var bindable = sender as BindableObject;
         if (bindable != null)
         {
-            var selectedCourse = bindable.BindingContext as AllCourseResponseDTO;
-            return selectedCourse;
+            return bindable.BindingContext as AllCourseResponseDTO;
         }
         return null;
     }

@@ -169,20 +169,20 @@ public partial class FilterPopup : ContentPage
     /// </summary>
     private void SortBy_Picker_Tapped(object? sender, TappedEventArgs e)
     {
-        ClickBModelPicker();
+        ClickSortByPicker();
     }
 
     /// <summary>
     /// Mimic a click on pickr element
     /// </summary>
-    private void ClickBModelPicker()
+    private void ClickSortByPicker()
     {
         // The handler exists only once the picker is attached to a platform view; before that the
         // tap does nothing.
-        if (this.SortByPickr.Handler is IPickerHandler platformPickr)
+        if (this.SortByPickr.Handler is IPickerHandler pickerHandler)
         {
 #if ANDROID
-            platformPickr.PlatformView.PerformClick();
+            pickerHandler.PlatformView.PerformClick();
 #endif
         }
     }

@@ -158,15 +158,14 @@ public partial class EditProfileDetailsPage : ContentPage
 
     private async Task<string> AskOption()
     {
-        string result = await DisplayActionSheet("Choose an option", "Cancel", null, "Camera", "Gallery");
-        return result;
+        return await DisplayActionSheet("Choose an option", "Cancel", null, "Camera", "Gallery");
     }
 
     private async void Country_Picker_Tapped(object sender, TappedEventArgs e)
     {
         try
         {
-            ClickUserRoleModelPicker();
+            ClickCountryPicker();
         }
         catch (Exception ex)
         {
@@ -174,7 +173,7 @@ public partial class EditProfileDetailsPage : ContentPage
         }
     }
 
-    private void ClickUserRoleModelPicker()
+    private void ClickCountryPicker()
     {
         var handler = PckrCountry.Handler as Microsoft.Maui.Handlers.IPickerHandler;
         if (handler != null)

@@ -44,7 +44,7 @@ public partial class InstaMojoPaymentPage : ContentPage
                 string payment_request_id = query["payment_request_id"] ?? "";
                 // Awaited inside the handler, so the overlay stays up until the status call and
                 // its navigation have been queued.
-                await UpdatePaymentStausByInstaaMojo(order_id, payment_id, payment_status, payment_request_id);
+                await UpdatePaymentStatusByInstaMojo(order_id, payment_id, payment_status, payment_request_id);
             }
             else if (url.StartsWith("https://api.payments.example/api/v1/student/update-renewal-payment-status"))
             {
@@ -59,7 +59,7 @@ public partial class InstaMojoPaymentPage : ContentPage
                 string payment_id = query["payment_id"] ?? "";
                 string payment_status = query["payment_status"] ?? "";
                 string payment_request_id = query["payment_request_id"] ?? "";
-                await UpdateRenewalPaymentStausByInstaaMojo(order_id, esub_guid, payment_id, payment_status, payment_request_id);
+                await UpdateRenewalPaymentStatusByInstaMojo(order_id, esub_guid, payment_id, payment_status, payment_request_id);
             }
             else if (url.StartsWith("https://www.instamojo.com/?utm_source=www.instamojo.com&utm_campaign=powered_by_instamojo&utm_medium=payment_form"))
             {
@@ -122,7 +122,7 @@ public partial class InstaMojoPaymentPage : ContentPage
     /// Reports a new-subscription payment result to the server, then replaces this page with a
     /// success or failure page.
     /// </summary>
-    private async Task UpdatePaymentStausByInstaaMojo(string order_id, string payment_id, string payment_status, string payment_request_id)
+    private async Task UpdatePaymentStatusByInstaMojo(string order_id, string payment_id, string payment_status, string payment_request_id)
     {
         try
         {
@@ -166,7 +166,7 @@ public partial class InstaMojoPaymentPage : ContentPage
     /// Does the same as the method above for renewals, and also sends the existing subscription
     /// guid.
     /// </summary>
-    private async Task UpdateRenewalPaymentStausByInstaaMojo(string order_id, string esub_guid, string payment_id, string payment_status, string payment_request_id)
+    private async Task UpdateRenewalPaymentStatusByInstaMojo(string order_id, string esub_guid, string payment_id, string payment_status, string payment_request_id)
     {
         try
         {
