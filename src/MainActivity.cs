@@ -152,13 +152,13 @@ namespace LorbeTo
                                 await Shell.Current.Navigation.PopAsync();
                                 return;
                             }
-                            CourseDetailsResponseDTO obj = responseStatusC.Result;
+                            CourseDetailsResponseDTO courseDetails = responseStatusC.Result;
                             var crsUrl = CommonSettings.WebHostUrl;
-                            var courseId = obj.CourseDetailsId.ToString();
+                            var courseId = courseDetails.CourseDetailsId.ToString();
                             // Null GUID and pass key become empty strings, so the query keeps the
                             // keys with empty values.
-                            var crsUserGuid = obj.UserGuid == null ? "" : obj.UserGuid;
-                            var crspasskey = obj.PassKey == null ? "" : obj.PassKey;
+                            var crsUserGuid = courseDetails.UserGuid == null ? "" : courseDetails.UserGuid;
+                            var crspasskey = courseDetails.PassKey == null ? "" : courseDetails.PassKey;
                             var isMobile = "true";
                             var chId = ctHIdValue == null ? "" : ctHIdValue;
                             var contId = ctIdValue == null ? "" : ctIdValue;

@@ -36,7 +36,7 @@ namespace LorbeTo.CustomHandler
             Microsoft.Maui.Handlers.WebViewHandler.Mapper.ModifyMapping("WebChromeClient", (handler, view, args) =>
             {
                 // Set up WebChromeClient to handle JavaScript dialogs and video playback
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+                if (Android.OS.Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.O)
                 {                  
                     handler.PlatformView.SetWebChromeClient(new WebPlayerChromeClient(handler));
                 }

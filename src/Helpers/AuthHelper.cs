@@ -99,14 +99,14 @@ namespace LorbeTo.Helpers
                                     // written, and the same is done for the refresh token below;
                                     // both keys hold the new pair before the credentials are
                                     // saved.
-                                    string ot = await SecureStorage.Default.GetAsync("JWTACCToken");
-                                    if (!string.IsNullOrEmpty(ot))
+                                    string oldToken = await SecureStorage.Default.GetAsync("JWTACCToken");
+                                    if (!string.IsNullOrEmpty(oldToken))
                                     {
                                         SecureStorage.Default.Remove("JWTACCToken");
                                     }
                                     await SecureStorage.Default.SetAsync("JWTACCToken", apiResponse.Result.AccessToken);
-                                    string ort = await SecureStorage.Default.GetAsync("JWTREFToken");
-                                    if (!string.IsNullOrEmpty(ort))
+                                    string oldRefreshToken = await SecureStorage.Default.GetAsync("JWTREFToken");
+                                    if (!string.IsNullOrEmpty(oldRefreshToken))
                                     {
                                         SecureStorage.Default.Remove("JWTREFToken");
                                     }
@@ -207,12 +207,11 @@ namespace LorbeTo.Helpers
                 var request = new HttpRequestMessage(HttpMethod.Post, baseUrlCustomer + "student/auth/logout");
                 request.Headers.Add("accept", "*/*");
                 request.Headers.Add("Authorization", "Bearer " + token);
-                var response1 = await client.SendAsync(request);
-                response1.EnsureSuccessStatusCode();
+                var response = await client.SendAsync(request);
+                response.EnsureSuccessStatusCode();
 
-                string responseBody = await response1.Content.ReadAsStringAsync();
-                var response = JsonConvert.DeserializeObject<ResponseDTO<string>>(responseBody);
-                return response;
+                string responseBody = await response.Content.ReadAsStringAsync();
+                return JsonConvert.DeserializeObject<ResponseDTO<string>>(responseBody);
             }
             catch (Exception ex)
             {

@@ -17,9 +17,9 @@ namespace LorbeTo.Platforms.Android.Service
 {
     [Service(Exported = true)]
     [IntentFilter(new[] { "com.google.firebase.MESSAGING_EVENT" })]
-    public class FirsbaseService : Firebase.Messaging.FirebaseMessagingService
+    public class FirebaseService : Firebase.Messaging.FirebaseMessagingService
     {
-        public FirsbaseService() { }
+        public FirebaseService() { }
 
         // Stores the latest FCM token under "DeviceToken", replacing any earlier value.
         public override void OnNewToken(string token)
@@ -38,9 +38,9 @@ namespace LorbeTo.Platforms.Android.Service
         public override async void OnMessageReceived(RemoteMessage message)
         {
             base.OnMessageReceived(message);
-            var ss = message.GetNotification();
+            var notification = message.GetNotification();
 
-            if (ss != null)
+            if (notification != null)
             {
                 var msgData = "Recived";
                 // Notify listeners first so in-app counters can refresh, then post the system
