@@ -216,12 +216,11 @@ public sealed partial class Phone
 
         protected override object? Invoke(MethodInfo? method, object?[]? args)
         {
-            var page = (Page)args![0]!;
             switch (method!.Name)
             {
-                case "OnAlertRequested": Phone.ShowAlert((AlertArguments)args[1]!); break;
-                case "OnActionSheetRequested": Phone.ShowActionSheet((ActionSheetArguments)args[1]!); break;
-                case "OnPromptRequested": Phone.ShowPrompt((PromptArguments)args[1]!); break;
+                case "OnAlertRequested": Phone.ShowAlert((AlertArguments)args![1]!); break;
+                case "OnActionSheetRequested": Phone.ShowActionSheet((ActionSheetArguments)args![1]!); break;
+                case "OnPromptRequested": Phone.ShowPrompt((PromptArguments)args![1]!); break;
             }
             return null;
         }
