@@ -206,7 +206,6 @@ public partial class NotificationPageVM : ObservableObject, IRecipient<PushNotif
                 var dataToRemove = this.AllNotifications.FirstOrDefault(o => o.NotificationId == notificationDto.NotificationId);
                 if (dataToRemove != null)
                 {
-                    var indexOfRecord = this.AllNotifications.IndexOf(dataToRemove);
                     await MainThread.InvokeOnMainThreadAsync(() =>
                     {
                         this.AllNotifications.Remove(dataToRemove);

@@ -77,7 +77,7 @@ public partial class HomePage : ContentPage
             // GoToAsync.
             App.IsFromSearch = false;
             App.HomeSelectedSubscriptionPlan = _vm.GrowSubscription;
-            await Shell.Current.GoToAsync($"{nameof(DashboardPage)}", true);
+            await Shell.Current.GoToAsync(nameof(DashboardPage), true);
         }
         catch (Exception ex)
         {
@@ -91,7 +91,7 @@ public partial class HomePage : ContentPage
         {
             App.IsFromSearch = false;
             App.HomeSelectedSubscriptionPlan = _vm.LearnSubscription;
-            await Shell.Current.GoToAsync($"{nameof(DashboardPage)}", true);
+            await Shell.Current.GoToAsync(nameof(DashboardPage), true);
         }
         catch (Exception ex)
         {
@@ -105,7 +105,7 @@ public partial class HomePage : ContentPage
         {
             App.IsFromSearch = false;
             App.HomeSelectedSubscriptionPlan = _vm.FreeSubscription;
-            await Shell.Current.GoToAsync($"{nameof(DashboardPage)}", true);
+            await Shell.Current.GoToAsync(nameof(DashboardPage), true);
         }
         catch (Exception ex)
         {
@@ -127,7 +127,7 @@ public partial class HomePage : ContentPage
                 IsSelected = false,
                 Description = "All Subscription Plans"
             };
-            await Shell.Current.GoToAsync($"{nameof(DashboardPage)}", true);
+            await Shell.Current.GoToAsync(nameof(DashboardPage), true);
         }
         catch (Exception ex)
         {

@@ -40,7 +40,7 @@ public partial class CourseAvailPage : ContentPage
             // The subscription page reads these App fields, so both must be set before navigating.
             App.ClickedSubscriptionPlan = _vm.SText;
             App.SubscriptionClickedCourseId=Convert.ToInt32(_vm.CourseId.Trim());
-            await Shell.Current.GoToAsync($"SubscriptionPage",true);
+            await Shell.Current.GoToAsync("SubscriptionPage",true);
         } catch (Exception ex) {
             await CommonSettings.HandleExceptionAndShow(ex, "CourseAvailPage", "Please try after sometime");
         }
