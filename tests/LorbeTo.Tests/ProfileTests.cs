@@ -16,7 +16,7 @@ public class ProfileTests
     {
         using var app = TestApp.Start();
         var page = await OpenMySpace(app);
-        var me = Server(app).Students.Single(s => s.Email == TestApp.Email);
+        var me = Db(app).Students.Single(s => s.Email == TestApp.Email);
         foreach (var text in new[] { "Priya Sharma", TestApp.Email, "9876543210", me.RefCode })
             await app.Phone.WaitFor(() => Labels(page).Contains(text), what: text);
         Assert.NotNull(Picture(page, "image_empty.png"));
@@ -61,7 +61,7 @@ public class ProfileTests
         var page = await app.Phone.WaitForPage<ProfilePage>();
         await app.Phone.WaitFor(() => Labels(page).Contains("Asha Sharma"), what: "the new name");
 
-        Assert.Equal("Mysuru", Server(app).Students.Single(s => s.Email == TestApp.Email).City);
+        Assert.Equal("Mysuru", Db(app).Students.Single(s => s.Email == TestApp.Email).City);
         var shown = await app.Phone.Run(() => TestApp.Descendants(page).OfType<Image>().Select(i => i.Source).OfType<UriImageSource>().Single().Uri);
         using var http = new HttpClient();
         Assert.Equal(File.ReadAllBytes(picture), await http.GetByteArrayAsync(shown));
@@ -83,14 +83,14 @@ public class ProfileTests
         var shown = await app.Phone.Run(() => TestApp.Descendants(edit).OfType<Label>().Where(l => l.IsVisible).Select(l => l.Text).ToList());
         foreach (var message in new[] { "Field cannot be empty", "Invalid email address", "Invalid mobile number" })
             Assert.Contains(message, shown);
-        Assert.Equal("Priya", Server(app).Students.Single(s => s.Email == TestApp.Email).FirstName);
+        Assert.Equal("Priya", Db(app).Students.Single(s => s.Email == TestApp.Email).FirstName);
     }
 
     [Fact]
     public async Task StoredCountryNotInTheListIsFlaggedEmpty()
     {
         using var app = TestApp.Start();
-        Server(app).Students.Single(s => s.Email == TestApp.Email).Country = "Narnia";
+        Db(app).Students.Single(s => s.Email == TestApp.Email).Country = "Narnia";
         var edit = await OpenEditProfile(app);
         await app.Click(Button(edit, "Save"));
         await app.Phone.WaitForAlert("Please fill all fields with correct data.");
@@ -106,7 +106,7 @@ public class ProfileTests
         await app.Click(Button(edit, "Save"));
         await app.Phone.WaitForAlert("This email is already used by another account.");
         Assert.IsType<EditProfileDetailsPage>(app.Page);
-        Assert.Single(Server(app).Students, s => s.Email == TestApp.Email);
+        Assert.Single(Db(app).Students, s => s.Email == TestApp.Email);
     }
 
     [Fact]
@@ -148,7 +148,7 @@ public class ProfileTests
         await app.Phone.WaitFor(() => app.Find<Image>("ProfileImageSoruce").Source is FileImageSource { File: "image_empty.png" }, what: "the stored picture");
         await app.Click(Button(edit, "Save"));
         await app.Phone.WaitForAlert("Profile updated successfully");
-        Assert.Null(Server(app).Students.Single(s => s.Email == TestApp.Email).ProfileImage);
+        Assert.Null(Db(app).Students.Single(s => s.Email == TestApp.Email).ProfileImage);
     }
 
     [Fact]
@@ -173,7 +173,7 @@ public class ProfileTests
         Assert.False(vm.HasError);
     }
 
-    static Store Server(TestApp app) => app.Server.Services.GetRequiredService<Store>();
+    static Store Db(TestApp app) => app.Server.Services.GetRequiredService<Store>();
 
     static async Task<ProfilePage> OpenMySpace(TestApp app)
     {

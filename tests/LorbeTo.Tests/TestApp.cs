@@ -16,7 +16,7 @@ namespace LorbeTo.Tests;
 /// </summary>
 public sealed class TestApp : IDisposable
 {
-    public const string Email = "student@example.com", Password = "Student@123";
+    public const string Email = Store.StudentEmail, Password = Store.Password;
 
     public WebApplication Server { get; }
     public string ServerUrl { get; }
