@@ -295,8 +295,7 @@ public partial class MySubscriptionPage : ContentPage
     {
         base.OnBindingContextChanged();
 
-        // A BindingContext that is not a MySubscriptionPageVM throws here; the click handlers rely
-        // on _vm being set before any button is tapped.
+        // A BindingContext that is not a MySubscriptionPageVM throws here.
         _vm = (MySubscriptionPageVM)BindingContext;
     }
 }
